@@ -1,0 +1,38 @@
+using Microsoft.EntityFrameworkCore;
+using Oqtane.Models;
+using JalneTro.Module.AdminModules.Models;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+
+
+namespace JalneTro.Module.AdminModules.Repository
+{
+    public static class AdminSettingsExtensions
+    {
+        private static string path = "AdminSettings.json";
+
+        // Saves changes made in module.
+        public static AdminSetting SaveChanges(this AdminSetting adminSetting)
+        {
+            string jsonString = JsonSerializer.Serialize(adminSetting);
+            File.WriteAllText(path, jsonString);
+            return adminSetting;
+        }
+
+        // Loads settings from the file "AdminSettings.json", or default settings if the file does not exist.
+        public static AdminSetting LoadSettings()
+        {
+            if (File.Exists(path))
+            {
+                string jsonString = File.ReadAllText(path);
+                AdminSetting adminSettings = JsonSerializer.Deserialize<AdminSetting>(jsonString);
+                return adminSettings;
+            }
+            else
+            {
+                return new AdminSetting();
+            }
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using Oqtane.Migrations;
+using Oqtane.Databases.Interfaces;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Oqtane.Modules;
+using JalneTro.Module.AdminModules.Migrations.EntityBuilders;
+
+namespace JalneTro.Module.ReportSystem.Migrations
+{
+    [DbContext(typeof(JalneTro.Module.AdminModules.Repository.ReportingContext))]
+    [Migration("JalneTro.Module.ReportSystem.01.00.00.00")]
+    public class InitializeModule : MultiDatabaseMigration
+    {
+        public InitializeModule(IDatabase database) : base(database)
+        {
+        }
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            var entityBuilder = new ReportingEntityBuilder(migrationBuilder, ActiveDatabase);
+            entityBuilder.Create();
+        }
+
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            var entityBuilder = new ReportingEntityBuilder(migrationBuilder, ActiveDatabase);
+            entityBuilder.Drop();
+        }
+    }
+}

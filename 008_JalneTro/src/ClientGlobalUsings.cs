@@ -1,0 +1,9 @@
+global using System;
+global using System.Collections.Generic;
+global using System.Threading.Tasks;
+global using Microsoft.AspNetCore.Components;
+global using Microsoft.Extensions.Localization;
+global using Oqtane.Models;
+global using Oqtane.Shared;
+global using Oqtane.UI;
+global using Oqtane.Services;
