@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using JalneTro.Module.PremiumArea.Models;
 using JalneTro.Module.PremiumArea.Services;
 using Microsoft.AspNetCore.Components;
@@ -34,7 +38,9 @@ namespace JalneTro.Module.PremiumArea
         {
             var isAdmin = UserSecurity.IsAuthorized(PageState.User, "Administrators");
 
-            if (isAdmin || UserSecurity.IsAuthorized(PageState.User, "Premium Member"))
+            // The server returns these lists to premium members only, which includes members whose
+            // application was approved within 12 months, without the role.
+            if (isAdmin || UserSecurity.IsAuthorized(PageState.User, "Premium Member") || _applications?.Count > 0)
             {
                 builder.AddMarkupContent(0, "<h3 class=\"pa-section-title\">Ingenieur-Anträge</h3>");
 

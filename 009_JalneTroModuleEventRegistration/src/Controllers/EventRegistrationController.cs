@@ -136,9 +136,8 @@ namespace JalneTro.Module.EventRegistration.Controllers
         public async Task<(Event, Response)> GetDetails(int id, int moduleid)
         {
             var (Event, Response) = await _EventRegistrationService.GetEventDetails(id, moduleid);
-            // A missing response also gives 403, so a member who has not yet responded gets no
-            // details.
-            if (Event != null && Response != null && IsAuthorizedEntityId(EntityNames.Module, Event.ModuleId))
+            // The response is null while the member has not yet answered; the event alone is enough.
+            if (Event != null && IsAuthorizedEntityId(EntityNames.Module, Event.ModuleId))
             {
                 return (Event, Response);
             }
@@ -148,6 +147,60 @@ namespace JalneTro.Module.EventRegistration.Controllers
                 HttpContext.Response.StatusCode = (int)HttpStatusCode.Forbidden;
                 return (null, null);
             }
+        }
+
+        // GET api/<controller>/responses/x/y
+        [HttpGet("responses/{id}/{moduleid}")]
+        [Authorize(Policy = PolicyNames.EditModule)]
+        public async Task<IEnumerable<Response>> GetResponses(int id, int moduleid)
+        {
+            if (IsAuthorizedEntityId(EntityNames.Module, moduleid))
+            {
+                return await _EventRegistrationService.GetEventResponses(id, moduleid);
+            }
+            else
+            {
+                _logger.Log(LogLevel.Error, this, LogFunction.Security, "Unauthorized EventRegistration Response Get Attempt {EventRegistrationId} {ModuleId}", id, moduleid);
+                HttpContext.Response.StatusCode = (int)HttpStatusCode.Forbidden;
+                return null;
+            }
+        }
+
+        // POST api/<controller>/response/x/y
+        [HttpPost("response/{id}/{moduleid}")]
+        [Authorize(Policy = PolicyNames.ViewModule)]
+        public async Task<Response> PostResponse(int id, int moduleid, [FromBody] Response Response)
+        {
+            // The event id in the route must equal the one in the body, as in Put.
+            if (ModelState.IsValid && Response.EventRegistrationId == id && IsAuthorizedEntityId(EntityNames.Module, Response.ModuleId))
+            {
+                Response = await _EventRegistrationService.AddResponseAsync(Response);
+            }
+            else
+            {
+                _logger.Log(LogLevel.Error, this, LogFunction.Security, "Unauthorized EventRegistration Response Post Attempt {Response}", Response);
+                HttpContext.Response.StatusCode = (int)HttpStatusCode.Forbidden;
+                Response = null;
+            }
+            return Response;
+        }
+
+        // PUT api/<controller>/response/x/y
+        [HttpPut("response/{id}/{moduleid}")]
+        [Authorize(Policy = PolicyNames.ViewModule)]
+        public async Task<Response> PutResponse(int id, int moduleid, [FromBody] Response Response)
+        {
+            if (ModelState.IsValid && Response.EventRegistrationId == id && IsAuthorizedEntityId(EntityNames.Module, Response.ModuleId))
+            {
+                Response = await _EventRegistrationService.UpdateResponseAsync(Response);
+            }
+            else
+            {
+                _logger.Log(LogLevel.Error, this, LogFunction.Security, "Unauthorized EventRegistration Response Put Attempt {Response}", Response);
+                HttpContext.Response.StatusCode = (int)HttpStatusCode.Forbidden;
+                Response = null;
+            }
+            return Response;
         }
     }
 }

@@ -79,18 +79,17 @@ namespace JalneTro.Module.EventRegistration.Manager
             List<Event> Events = null;
             if (!string.IsNullOrEmpty(content))
             {
-                // Import reads the content as a flat list of events, so each item is read as an
-                // event, not in the wrapped shape that export writes.
-                Events = JsonSerializer.Deserialize<List<Event>>(content);
+                // Import reads the wrapped shape that export writes and takes the event of each item.
+                Events = JsonSerializer.Deserialize<List<JsonElement>>(content).Select(item => item.GetProperty("Event").Deserialize<Event>()).ToList();
             }
 
             if (Events != null)
             {
                 foreach(var e in Events)
                 {
-                    // Only the name is copied and the module id is taken from the target module,
+                    // The event's fields are copied and the module id is taken from the target module,
                     // so imported events get new ids and no responses.
-                    _EventRepository.AddEvent(new Event { ModuleId = module.ModuleId, Name = e.Name });
+                    _EventRepository.AddEvent(new Event { ModuleId = module.ModuleId, Name = e.Name, Description = e.Description, EventDate = e.EventDate, Location = e.Location });
                 }
             }
         }

@@ -155,7 +155,7 @@ namespace JalneTro.Module.EventRegistration.Services
         {
             if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.View))
             {
-                return Task.FromResult(_EventRepository.GetEvents(ModuleId).ToList());
+                return Task.FromResult(_EventRepository.GetEvents(ModuleId).OrderBy(item => item.Name).ToList());
             }
             else
             {

@@ -145,7 +145,7 @@ namespace JalneTro.Module.HallOfFame.Controllers
         [Authorize(Policy = PolicyNames.ViewModule)]
         public async Task Report(int id, [FromQuery] string reason)
         {
-            var entry = await _HallOfFameService.GetHallOfFameAsync(id, -1);
+            var entry = await _HallOfFameService.GetHallOfFameAsync(id, AuthEntityId[EntityNames.Module]);
             if (entry != null && IsAuthorizedEntityId(EntityNames.Module, entry.ModuleId))
             {
                 await _HallOfFameService.ReportAsync(id, entry.ModuleId, reason);

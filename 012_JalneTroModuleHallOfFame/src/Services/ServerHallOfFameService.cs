@@ -9,7 +9,7 @@ using Oqtane.Modules;
 using Oqtane.Repository;
 using Oqtane.Security;
 using Oqtane.Shared;
-using JalneTro.Module.HallOfFame.Modules.HallOfFame;
+using JalneTro.Module.HallOfFame;
 using JalneTro.Module.HallOfFame.Models;
 using JalneTro.Module.HallOfFame.Repository;
 using Microsoft.AspNetCore.Hosting;

@@ -187,6 +187,21 @@ namespace JalneTro.Module.PremiumArea.Controllers
             }
         }
 
+        // POST api/<controller>/reject/5?moduleid=x&reason=y
+        [HttpPost("reject/{id}")]
+        [Authorize(Policy = "EditModule")]
+        public async Task Reject(int id, string moduleid, string reason)
+        {
+            if (int.TryParse(moduleid, out int mId) && IsAuthorizedEntityId(EntityNames.Module, mId))
+            {
+                await _service.RejectApplicationAsync(id, mId, reason);
+            }
+            else
+            {
+                HttpContext.Response.StatusCode = 403;
+            }
+        }
+
         [HttpGet("log")]
         [AllowAnonymous]
         public IActionResult GetLog()

@@ -70,9 +70,9 @@ namespace JalneTro.Module.AdminModules.Manager
             {
                 foreach(var AdminModules in AdminModuless)
                 {
-                    // Only Name is copied. ModuleId is replaced with the importing module's id, so
-                    // entries attach here and not to the module they came from.
-                    _AdminModulesRepository.AddAdminModules(new Models.AdminModules { ModuleId = module.ModuleId, Name = AdminModules.Name });
+                    // Name and Content are copied. ModuleId is replaced with the importing module's
+                    // id, so entries attach here and not to the module they came from.
+                    _AdminModulesRepository.AddAdminModules(new Models.AdminModules { ModuleId = module.ModuleId, Name = AdminModules.Name, Content = AdminModules.Content });
                 }
             }
         }

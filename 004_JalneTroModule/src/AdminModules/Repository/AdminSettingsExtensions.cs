@@ -1,5 +1,4 @@
 using Microsoft.EntityFrameworkCore;
-using Oqtane.Models;
 using JalneTro.Module.AdminModules.Models;
 using System.IO;
 using System.Linq;
@@ -31,7 +30,7 @@ namespace JalneTro.Module.AdminModules.Repository
             }
             else
             {
-                return new AdminSetting();
+                return new AdminSetting { TokenLifetime = 2 };
             }
         }
     }

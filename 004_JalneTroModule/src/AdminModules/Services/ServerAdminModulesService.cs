@@ -174,6 +174,8 @@ namespace JalneTro.Module.AdminModules.Services
                     var notification = new Oqtane.Models.Notification(_alias.SiteId, user, template.Name, body, DateTime.UtcNow.AddDays(emailsSent / 100));
                     _notifications.AddNotification(notification);
                 }
+                EmailFields.UserCount = emailsSent;
+                return EmailFields;
             }
             else
             {

@@ -60,14 +60,14 @@ namespace JalneTro.Module.AdminModules.Services
         //Sets the Admin settings.
         public Task<AdminSetting> SetAdminSettingsAsync(AdminSetting AdminSettings)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, 1, PermissionNames.Edit))
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, AdminSettings.ModuleId, PermissionNames.Edit))
             {
                 _logger.Log(LogLevel.Critical, this, LogFunction.Update, "Set AdminSettings");
                 return Task.FromResult(_AdminSettingsRepository.SetAdminSettings(AdminSettings));
             }
             else
             {
-                _logger.Log(LogLevel.Error, this, Oqtane.Enums.LogFunction.Security, "Unauthorized AdminModules Get Attempt {ModuleId}", 1);
+                _logger.Log(LogLevel.Error, this, Oqtane.Enums.LogFunction.Security, "Unauthorized AdminModules Get Attempt {ModuleId}", AdminSettings.ModuleId);
                 return null;
             }
         }

@@ -59,7 +59,7 @@ namespace JalneTro.Module.ReportSystem.Controllers
 
         // POST api/<controller>
         [HttpPost]
-        [Authorize(Policy = PolicyNames.EditModule)]
+        [Authorize(Policy = PolicyNames.ViewModule)]
         public async Task<Reporting> Post([FromBody] Reporting Reporting)
         {
             if (ModelState.IsValid && IsAuthorizedEntityId(EntityNames.Module, Reporting.ModuleId))

@@ -61,6 +61,7 @@ namespace JalneTro.Module.ReportSystem.Manager
             {
                 foreach(var Reporting in Reportings)
                 {
+                    Reporting.ReportingID = 0;
                     _reportSystemRepository.AddReporting(Reporting);
                 }
             }

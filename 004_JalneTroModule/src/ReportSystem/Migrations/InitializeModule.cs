@@ -7,7 +7,7 @@ using JalneTro.Module.AdminModules.Migrations.EntityBuilders;
 
 namespace JalneTro.Module.ReportSystem.Migrations
 {
-    [DbContext(typeof(JalneTro.Module.AdminModules.Repository.ReportingContext))]
+    [DbContext(typeof(JalneTro.Module.ReportSystem.Repository.ReportingContext))]
     [Migration("JalneTro.Module.ReportSystem.01.00.00.00")]
     public class InitializeModule : MultiDatabaseMigration
     {

@@ -25,12 +25,6 @@ namespace JalneTro.Module.HallOfFame.Migrations.EntityBuilders
             HallOfFameId = AddAutoIncrementColumn(table, "HallOfFameId");
             ModuleId = AddIntegerColumn(table, "ModuleId", false);
             Name = AddMaxStringColumn(table, "Name", false);
-            Year = AddIntegerColumn(table, "Year", false);
-            Description = AddMaxStringColumn(table, "Description", false);
-            Image = AddMaxStringColumn(table, "Image", false);
-            Link = AddMaxStringColumn(table, "Link", false);
-            Status = AddStringColumn(table, "Status", 50, false);
-            UserId = AddIntegerColumn(table, "UserId", false);
             AddAuditableColumns(table);
             return this;
         }

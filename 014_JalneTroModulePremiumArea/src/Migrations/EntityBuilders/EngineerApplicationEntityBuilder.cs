@@ -32,8 +32,8 @@ namespace JalneTro.Module.PremiumArea.Migrations.EntityBuilders
         }
 
         /// <summary>
-        /// Column order and nullability here must match the columns added by later migrations, so
-        /// fresh installs and upgraded databases end up with the same schema.
+        /// The table as AddPremiumTables first made it; later migrations drop the reporting columns
+        /// and add Title and ShortDescription, so fresh installs and upgrades end up the same.
         /// </summary>
         protected override EngineerApplicationEntityBuilder BuildTable(ColumnsBuilder table)
         {
@@ -42,10 +42,7 @@ namespace JalneTro.Module.PremiumArea.Migrations.EntityBuilders
             ModuleId = AddIntegerColumn(table, "ModuleId", false);
             // Nullable, so an application can be stored before any file is linked to it.
             FileId = AddIntegerColumn(table, "FileId", true);
-            // Also added by the AddTitleAndDescription migration with the same length and
-            // nullability; keep both in step.
-            Title = AddStringColumn(table, "Title", 256, true, true);
-            ShortDescription = AddMaxStringColumn(table, "ShortDescription", true, true);
+            // Title and ShortDescription are added by the AddTitleAndDescription migration.
             PdfFileName = AddStringColumn(table, "PdfFileName", 256, false, true);
             Status = AddStringColumn(table, "Status", 50, false, true);
             AdminReviewedBy = AddIntegerColumn(table, "AdminReviewedBy", true);

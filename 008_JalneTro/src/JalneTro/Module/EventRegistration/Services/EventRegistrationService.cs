@@ -60,11 +60,16 @@ namespace JalneTro.Module.EventRegistration.Services
             return await PutJsonAsync<Response>(CreateAuthorizationPolicyUrl($"{Apiurl}/response/{response.EventRegistrationId}/{response.ModuleId}", EntityNames.Module, response.ModuleId), response);
         }
 
-        public async Task<(Event evt, Response res)> GetEventDetails(int EventId, int ModuleId)
+        public async Task<(Event Event, Response? Response)> GetEventDetails(int EventId, int ModuleId)
         {
             // The reply is read as a single event-and-response tuple, so the server's JSON must
             // match that tuple's shape.
             return await GetJsonAsync<(Event evt, Response res)>(CreateAuthorizationPolicyUrl($"{Apiurl}/details/{EventId}/{ModuleId}", EntityNames.Module, ModuleId));
+        }
+
+        public async Task<List<Response>> GetEventResponses(int EventId, int ModuleId)
+        {
+            return await GetJsonAsync<List<Response>>(CreateAuthorizationPolicyUrl($"{Apiurl}/responses/{EventId}/{ModuleId}", EntityNames.Module, ModuleId), new List<Response>());
         }
     }
 }
