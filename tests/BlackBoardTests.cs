@@ -4,8 +4,11 @@ using System.Net.Http.Json;
 using System.Threading.Tasks;
 using JalneTro.Module.BlackBoard.Manager;
 using JalneTro.Module.BlackBoard.Services;
+using JalneTro.Module.ReportSystem.Models;
+using JalneTro.Module.ReportSystem.Services;
 using Microsoft.Extensions.DependencyInjection;
 using JalneTro.Tests;
+using Interfaces;
 using Xunit;
 using Entry = JalneTro.Module.BlackBoard.Models.BlackBoard;
 
@@ -82,6 +85,23 @@ public class BlackBoardTests : IClassFixture<HostFixture>
         var reply = await _host.Client("admin").PutAsJsonAsync($"api/BlackBoard/{added.BlackBoardId + 1000}?authmoduleid={_moduleId}", added);
         Assert.Equal(HttpStatusCode.Forbidden, reply.StatusCode);
         Assert.Equal("Put", (await Service("admin").GetBlackBoardAsync(added.BlackBoardId, _moduleId)).Name);
+    }
+
+    [Fact]
+    public async Task MemberReportsEntryThroughReportButtonHandler()
+    {
+        var added = await Add("Reported");
+        IReportingHandler handler = new ReportSystemReportingService(_host.Client("member"), _host.SiteState);
+        handler.Report(added, "spam");
+        // Report does not wait for its request, so the row is looked for a few times.
+        var admin = new ReportSystemReportingService(_host.Client("admin"), _host.SiteState);
+        Reporting row = null;
+        for (int i = 0; i < 50 && row == null; i++)
+        {
+            row = (await admin.GetReportsAsync(_moduleId)).FirstOrDefault(r => r.EntityId == added.BlackBoardId && r.Note == "spam");
+            if (row == null) await Task.Delay(100);
+        }
+        Assert.Equal((_moduleId, "admin"), (row.ModuleId, row.UserName));
     }
 
     [Fact]

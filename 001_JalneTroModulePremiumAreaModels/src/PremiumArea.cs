@@ -4,8 +4,8 @@ using System.ComponentModel.DataAnnotations.Schema;
 namespace JalneTro.Module.PremiumArea.Models
 {
     /// <summary>
-    /// Maps to the JalneTroPremiumArea table with its columns and the ModelBase audit fields;
-    /// renaming the attribute changes which table Entity Framework reads.
+    /// Maps to the JalneTroPremiumArea table; renaming the attribute changes which table Entity
+    /// Framework reads.
     /// </summary>
     [Table("JalneTroPremiumArea")]
     public class PremiumArea : ModelBase

@@ -5,8 +5,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 namespace JalneTro.Module.PremiumArea.Models
 {
     /// <summary>
-    /// One user's premium expiry, stored in JalneTroUserPremium; the class name is not used as the
-    /// table name.
+    /// Stored in JalneTroUserPremium; the class name is not used as the table name.
     /// </summary>
     [Table("JalneTroUserPremium")]
     public class UserPremium : ModelBase

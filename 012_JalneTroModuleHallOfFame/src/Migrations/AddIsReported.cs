@@ -3,6 +3,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 using JalneTro.Module.HallOfFame.Repository;
 using Oqtane.Migrations;
 using Oqtane.Databases.Interfaces;
+using JalneTro.Module.HallOfFame.Migrations.EntityBuilders;
 
 namespace JalneTro.Module.HallOfFame.Migrations
 {
@@ -16,16 +17,14 @@ namespace JalneTro.Module.HallOfFame.Migrations
 
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            migrationBuilder.AddColumn<bool>(
-                name: "IsReported",
-                table: "JalneTroHallOfFame",
-                nullable: false,
-                defaultValue: false);
+            var entityBuilder = new HallOfFameEntityBuilder(migrationBuilder, ActiveDatabase);
+            entityBuilder.AddBooleanColumn("IsReported");
         }
 
         protected override void Down(MigrationBuilder migrationBuilder)
         {
-            migrationBuilder.DropColumn(name: "IsReported", table: "JalneTroHallOfFame");
+            var entityBuilder = new HallOfFameEntityBuilder(migrationBuilder, ActiveDatabase);
+            entityBuilder.DropColumn("IsReported");
         }
     }
 }

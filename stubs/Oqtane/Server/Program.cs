@@ -21,6 +21,7 @@ using Oqtane.Shared;
 var dataFolder = Path.GetFullPath(new ConfigurationBuilder().AddEnvironmentVariables().AddCommandLine(args).Build()["DataFolder"] ?? "data");
 Directory.CreateDirectory(Path.Combine(dataFolder, "wwwroot"));
 var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = dataFolder, WebRootPath = Path.Combine(dataFolder, "wwwroot") });
+builder.WebHost.UseStaticWebAssets();
 builder.WebHost.UseUrls("http://127.0.0.1:" + (builder.Configuration["Port"] ?? "5080"));
 builder.Configuration["ConnectionStrings:DefaultConnection"] = $"Data Source={Path.Combine(builder.Environment.ContentRootPath, "Oqtane.db")}";
 

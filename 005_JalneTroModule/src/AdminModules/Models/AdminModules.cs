@@ -5,6 +5,7 @@ using JalneTro.Module.ReportSystem;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
+using System.Text.Json.Serialization;
 
 namespace JalneTro.Module.AdminModules.Models
 {
@@ -22,11 +23,12 @@ namespace JalneTro.Module.AdminModules.Models
         public DateTime ModifiedOn { get; set; }
         /// <summary>
         /// The NotMapped members below add no columns; they map this row onto the IReportable
-        /// members, with the report's user taken from CreatedBy.
+        /// members, with the report's user taken from CreatedBy; ModuleID stays out of JSON, where
+        /// it would collide with ModuleId.
         /// </summary>
         [NotMapped]
         public string ModuleName => "";
-        [NotMapped]
+        [NotMapped, JsonIgnore]
         public int ModuleID => ModuleId;
         [NotMapped]
         public int EntityID => AdminModulesId;

@@ -162,7 +162,8 @@ namespace Oqtane.Databases
         public string Name => "Sqlite";
         public string Provider => "Microsoft.EntityFrameworkCore.Sqlite";
 
-        public DbContextOptionsBuilder UseDatabase(DbContextOptionsBuilder optionsBuilder, string connectionString) => optionsBuilder.UseSqlite(connectionString);
+        public DbContextOptionsBuilder UseDatabase(DbContextOptionsBuilder optionsBuilder, string connectionString) =>
+            optionsBuilder.UseSqlite(connectionString).ReplaceService<IMigrationsSqlGenerator, SqliteDropColumnSqlGenerator>();
 
         public string RewriteName(string name) => name;
 
@@ -171,10 +172,27 @@ namespace Oqtane.Databases
             return table.Column<int>(name: name, nullable: false).Annotation("Sqlite:Autoincrement", true);
         }
 
-        /// <summary>SQLite's own ALTER TABLE DROP COLUMN, since the provider drops columns only with a target model.</summary>
         public void DropColumn(MigrationBuilder builder, string name, string table)
         {
-            builder.Sql($"ALTER TABLE \"{table}\" DROP COLUMN \"{name}\"");
+            builder.DropColumn(name, table);
+        }
+    }
+
+    /// <summary>
+    /// Drops a column with SQLite's own ALTER TABLE DROP COLUMN: the provider rebuilds the table
+    /// only when a migration carries a target model, and module migrations carry none.
+    /// </summary>
+    public class SqliteDropColumnSqlGenerator : SqliteMigrationsSqlGenerator
+    {
+        public SqliteDropColumnSqlGenerator(MigrationsSqlGeneratorDependencies dependencies, Microsoft.EntityFrameworkCore.Metadata.IRelationalAnnotationProvider migrationsAnnotations) : base(dependencies, migrationsAnnotations)
+        {
+        }
+
+        protected override void Generate(DropColumnOperation operation, Microsoft.EntityFrameworkCore.Metadata.IModel model, MigrationCommandListBuilder builder, bool terminate = true)
+        {
+            var sql = Dependencies.SqlGenerationHelper;
+            builder.Append("ALTER TABLE ").Append(sql.DelimitIdentifier(operation.Table)).Append(" DROP COLUMN ").Append(sql.DelimitIdentifier(operation.Name));
+            if (terminate) builder.AppendLine(sql.StatementTerminator).EndCommand();
         }
     }
 
