@@ -77,7 +77,8 @@ app.Use((context, next) =>
     context.Items["Alias"] = Endpoints.RequestAlias(context);
     return next();
 });
-app.UseStaticFiles();
+app.UseStaticFiles(new StaticFileOptions { FileProvider = new Microsoft.Extensions.FileProviders.PhysicalFileProvider(app.Environment.WebRootPath) });
+app.UseRouting();
 app.UseAuthentication();
 app.UseAuthorization();
 app.UseAntiforgery();
