@@ -3,12 +3,22 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http.Json;
+using System.Reflection;
 using System.Threading.Tasks;
+using JalneTro.Module.EventRegistration;
 using JalneTro.Module.EventRegistration.Manager;
 using JalneTro.Module.EventRegistration.Models;
 using JalneTro.Module.EventRegistration.Services;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Routing;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Oqtane.Infrastructure;
+using Oqtane.Repository;
 using Oqtane.Services;
+using Oqtane.UI;
 using Xunit;
 
 /// <summary>
@@ -31,14 +41,25 @@ public class EventRegistrationTests : IClassFixture<HostFixture>
     private Task<Event> Add(string name) =>
         Service("admin").AddEventAsync(new Event { ModuleId = _moduleId, Name = name, Description = "<p>Apéro</p>", EventDate = new DateTime(2030, 5, 1, 18, 0, 0, DateTimeKind.Utc), Location = "Aula" });
 
+    private Task<Response> Answer(Event evt, bool accepted) =>
+        Service("member").AddResponseAsync(new Response { EventRegistrationId = evt.EventId, ModuleId = _moduleId, OwnerId = UserId("member"), ResponseType = accepted });
+
+    private T Host<T>(Func<HostContext, T> query) => _host.WithScope(sp =>
+    {
+        using var db = sp.GetRequiredService<IDbContextFactory<HostContext>>().CreateDbContext();
+        return query(db);
+    });
+
+    private int UserId(string name) => Host(db => db.User.First(u => u.Username == name).UserId);
+
     [Fact]
     public async Task ListIsSortedByName()
     {
         await Add("Sort Z");
         await Add("Sort A");
         var names = (await Service("member").GetEventsAsync(_moduleId)).Select(e => e.Name).ToList();
-        Assert.Equal(names.OrderBy(n => n).ToList(), names);
         Assert.Contains("Sort A", names);
+        Assert.Equal(names.OrderBy(n => n).ToList(), names);
     }
 
     [Fact]
@@ -61,7 +82,7 @@ public class EventRegistrationTests : IClassFixture<HostFixture>
         var (first, none) = await Service("member").GetEventDetails(added.EventId, _moduleId);
         Assert.Equal("Details", first.Name);
         Assert.Null(none);
-        await Service("member").AddResponseAsync(new Response { EventRegistrationId = added.EventId, ModuleId = _moduleId, OwnerId = MemberId(), ResponseType = true });
+        await Answer(added, true);
         var (evt, response) = await Service("member").GetEventDetails(added.EventId, _moduleId);
         Assert.Equal(("Details", true), (evt.Name, response.ResponseType));
     }
@@ -70,21 +91,62 @@ public class EventRegistrationTests : IClassFixture<HostFixture>
     public async Task AcceptThenDeclineUpdatesOneResponseAndNotifies()
     {
         var added = await Add("Answer");
-        var member = Service("member");
-        var notifications = Notifications();
-        var response = await member.AddResponseAsync(new Response { EventRegistrationId = added.EventId, ModuleId = _moduleId, OwnerId = MemberId(), ResponseType = true });
+        var member = UserId("member");
+        var response = await Answer(added, true);
         response.ResponseType = false;
-        await member.UpdateResponseAsync(response);
-        var responses = await Service("admin").GetEventResponses(added.EventId, _moduleId);
-        Assert.False(Assert.Single(responses).ResponseType);
-        Assert.Equal(notifications + 2, Notifications());
+        await Service("member").UpdateResponseAsync(response);
+        Assert.False(Assert.Single(await Service("admin").GetEventResponses(added.EventId, _moduleId)).ResponseType);
+        var subjects = Host(db => db.Notification.Where(n => n.ToUserId == member && n.Subject.Contains("'Answer'")).Select(n => n.Subject).ToList());
+        Assert.Equal(2, subjects.Count);
+        Assert.Contains(subjects, s => s.EndsWith("abgesagt."));
+    }
+
+    [Fact]
+    public async Task IncompleteProfileGetsTheWarningInsteadOfAnAnswer()
+    {
+        // The check lives in the Details screen: it is rendered for the premium member (required
+        // profile field empty) in the host's boundary, and its answer handler is run.
+        var added = await Add("Profile");
+        var html = await _host.WithScope(async sp =>
+        {
+            var factory = sp.GetRequiredService<IDbContextFactory<HostContext>>();
+            using var db = factory.CreateDbContext();
+            var module = db.Module.Find(_moduleId);
+            module.PermissionList = db.Permission.Where(p => p.EntityName == "Module" && p.EntityId == _moduleId).ToList();
+            var url = $"http://localhost/eventregistration/*/{_moduleId}/Details?id={added.EventId}";
+            ((IHostEnvironmentNavigationManager)sp.GetRequiredService<NavigationManager>()).Initialize("http://localhost/", url);
+            var state = new PageState { Alias = _host.SiteState.Alias, Site = db.Site.First(), User = new UserRepository(factory).GetUser(UserId("premium"), 1), Uri = new Uri(url), QueryString = new Dictionary<string, string> { ["id"] = added.EventId.ToString() }, ModuleId = _moduleId, Action = "Details" };
+            await using var renderer = new HtmlRenderer(sp, sp.GetRequiredService<ILoggerFactory>());
+            return await renderer.Dispatcher.InvokeAsync(async () =>
+            {
+                var root = await renderer.RenderComponentAsync<RenderModeBoundary>(ParameterView.FromDictionary(new Dictionary<string, object> { ["PageState"] = state, ["ModuleState"] = module, ["ModuleType"] = typeof(DetailsProbe) }));
+                await (Task)typeof(Details).GetMethod("SendResponse", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(DetailsProbe.Last, new object[] { true });
+                return root.ToHtmlString();
+            });
+        });
+        Assert.Contains("alert-warning", html);
+        Assert.Contains("/profile?tab=Profile", html);
+        Assert.Empty(await Service("admin").GetEventResponses(added.EventId, _moduleId));
+    }
+
+    /// <summary>The Details screen, remembering its last instance so its handler can be run.</summary>
+    public class DetailsProbe : Details
+    {
+        public static DetailsProbe Last;
+
+        protected override Task OnInitializedAsync()
+        {
+            Last = this;
+            return base.OnInitializedAsync();
+        }
     }
 
     [Fact]
     public async Task ResponsesAreForEditorsOnly()
     {
         var added = await Add("Responses");
-        Assert.Empty(await Service("member").GetEventResponses(added.EventId, _moduleId));
+        await Answer(added, true);
+        Assert.Single(await Service("admin").GetEventResponses(added.EventId, _moduleId));
         var reply = await _host.Client("member").GetAsync($"api/EventRegistration/responses/{added.EventId}/{_moduleId}?authmoduleid={_moduleId}");
         Assert.Equal(HttpStatusCode.Forbidden, reply.StatusCode);
     }
@@ -104,6 +166,9 @@ public class EventRegistrationTests : IClassFixture<HostFixture>
         var reply = await _host.Client("admin").PutAsJsonAsync($"api/EventRegistration/{added.EventId + 1000}?authmoduleid={_moduleId}", added);
         Assert.Equal(HttpStatusCode.Forbidden, reply.StatusCode);
         Assert.Equal("Put", (await Service("admin").GetEventAsync(added.EventId, _moduleId)).Name);
+        var response = await Answer(added, true);
+        reply = await _host.Client("member").PutAsJsonAsync($"api/EventRegistration/response/{added.EventId + 1000}/{_moduleId}?authmoduleid={_moduleId}", response);
+        Assert.Equal(HttpStatusCode.Forbidden, reply.StatusCode);
     }
 
     [Fact]
@@ -124,20 +189,19 @@ public class EventRegistrationTests : IClassFixture<HostFixture>
     public async Task ManagerExportsImportsAndSearches()
     {
         var added = await Add("Exported");
-        await Service("member").AddResponseAsync(new Response { EventRegistrationId = added.EventId, ModuleId = _moduleId, OwnerId = MemberId(), ResponseType = true });
+        await Answer(added, true);
         var module = new Oqtane.Models.Module { ModuleId = _moduleId };
         var (content, found) = await _host.WithScope(async sp =>
         {
             var manager = ActivatorUtilities.CreateInstance<EventRegistrationManager>(sp);
             var content = manager.ExportModule(module);
             manager.ImportModule(module, content, "1.0.17");
-            var found = await manager.GetSearchContentsAsync(new Oqtane.Models.PageModule { ModuleId = _moduleId }, DateTime.MinValue);
-            return (content, found);
+            return (content, await manager.GetSearchContentsAsync(new Oqtane.Models.PageModule { ModuleId = _moduleId }, DateTime.MinValue));
         });
         Assert.Contains("\"ResponseType\":true", content);
         var copies = (await Service("admin").GetEventsAsync(_moduleId)).Where(e => e.Name == "Exported").ToList();
         Assert.Equal(2, copies.Count);
-        Assert.All(copies, c => Assert.Equal(("Aula", added.EventDate), (c.Location, c.EventDate)));
+        Assert.All(copies, c => Assert.Equal(("Aula", "<p>Apéro</p>", added.EventDate), (c.Location, c.Description, c.EventDate)));
         Assert.Contains(found, s => s.Title == "Exported");
     }
 }
