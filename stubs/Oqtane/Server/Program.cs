@@ -67,14 +67,16 @@ ModuleLoader.Load();
 ModuleLoader.ConfigureServices(services, mvc);
 
 var app = builder.Build();
+Oqtane.Models.Alias siteAlias;
 using (var scope = app.Services.CreateScope())
 {
     ModuleLoader.Seed(scope.ServiceProvider);
     ModuleLoader.Install(scope.ServiceProvider);
+    siteAlias = scope.ServiceProvider.GetRequiredService<ITenantManager>().GetAlias();
 }
 app.Use((context, next) =>
 {
-    context.Items["Alias"] = Endpoints.RequestAlias(context);
+    context.Items["Alias"] = Endpoints.RequestAlias(context, siteAlias);
     return next();
 });
 app.UseStaticFiles(new StaticFileOptions { FileProvider = new Microsoft.Extensions.FileProviders.PhysicalFileProvider(app.Environment.WebRootPath) });

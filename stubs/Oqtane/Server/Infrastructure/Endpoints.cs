@@ -39,14 +39,14 @@ namespace Oqtane.Infrastructure
         }
 
         /// <summary>The site's alias, named as the request reached the host.</summary>
-        public static Alias RequestAlias(HttpContext context)
+        public static Alias RequestAlias(HttpContext context, Alias siteAlias) => new Alias
         {
-            using var db = context.RequestServices.GetRequiredService<IDbContextFactory<HostContext>>().CreateDbContext();
-            var alias = db.Alias.AsNoTracking().First();
-            alias.Name = context.Request.Host.HasValue ? context.Request.Host.Value : alias.Name;
-            alias.Protocol = context.Request.Scheme + "://";
-            return alias;
-        }
+            AliasId = siteAlias.AliasId,
+            TenantId = siteAlias.TenantId,
+            SiteId = siteAlias.SiteId,
+            Name = context.Request.Host.HasValue ? context.Request.Host.Value : siteAlias.Name,
+            Protocol = context.Request.Scheme + "://"
+        };
 
         private static IResult Html(string title, string body) => Results.Content($"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>{title}</title></head><body><h1>{title}</h1>{body}<p><a href=\"/\">Home</a></p></body></html>", "text/html");
 
