@@ -250,10 +250,18 @@ namespace Oqtane.Modules.Controls
     /// <summary>Finds a module's control for an action among its client assembly's types.</summary>
     public static class ModuleControls
     {
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<(string, string), Type> Found = new();
+
+        /// <summary>Looked up once per module and action: every link of a screen asks on each render.</summary>
         public static Type Find(ModuleDefinition moduleDefinition, string action)
         {
             if (moduleDefinition?.ModuleDefinitionName == null) return null;
-            var parts = moduleDefinition.ModuleDefinitionName.Split(',', StringSplitOptions.TrimEntries);
+            return Found.GetOrAdd((moduleDefinition.ModuleDefinitionName, action ?? ""), key => Search(key.Item1, key.Item2));
+        }
+
+        private static Type Search(string moduleDefinitionName, string action)
+        {
+            var parts = moduleDefinitionName.Split(',', StringSplitOptions.TrimEntries);
             var assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == parts[1]);
             var controls = assembly?.GetTypes().Where(t => t.Namespace == parts[0] && typeof(ModuleBase).IsAssignableFrom(t) && !t.IsAbstract).ToList() ?? new List<Type>();
             action = string.IsNullOrEmpty(action) ? "Index" : action;

@@ -57,6 +57,8 @@ namespace Oqtane.UI
         private string _message;
         private MessageType _messageType;
         private DynamicComponent _control;
+        /// <summary>An instance of the control type, read for its title and access level.</summary>
+        private ModuleBase _instance;
 
         public void AddModuleMessage(string message, MessageType type)
         {
@@ -68,6 +70,7 @@ namespace Oqtane.UI
         protected override void OnParametersSet()
         {
             _message = null;
+            _instance = (ModuleBase)Activator.CreateInstance(ModuleType);
         }
 
         public static bool IsAuthorized(SecurityAccessLevel level, User user, Module module) => level switch
@@ -81,14 +84,13 @@ namespace Oqtane.UI
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            var control = (ModuleBase)Activator.CreateInstance(ModuleType);
             var settings = PageState.Action == "Settings";
-            var level = settings ? SecurityAccessLevel.Edit : control.SecurityAccessLevel;
+            var level = settings ? SecurityAccessLevel.Edit : _instance.SecurityAccessLevel;
             builder.OpenElement(0, "div");
             builder.AddAttribute(1, "class", "module");
-            if (!string.IsNullOrEmpty(control.Title))
+            if (!string.IsNullOrEmpty(_instance.Title))
             {
-                builder.AddMarkupContent(2, $"<h2>{System.Net.WebUtility.HtmlEncode(control.Title)}</h2>");
+                builder.AddMarkupContent(2, $"<h2>{System.Net.WebUtility.HtmlEncode(_instance.Title)}</h2>");
             }
             if (!string.IsNullOrEmpty(_message))
             {
