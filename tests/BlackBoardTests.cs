@@ -39,6 +39,10 @@ public class BlackBoardTests : IClassFixture<HostFixture>
         var read = await Service("member").GetBlackBoardAsync(added.BlackBoardId, _moduleId);
         Assert.Equal("<p>rich <b>text</b></p>", read.Description);
         Assert.Equal("admin", read.CreatedBy);
+        // The screens' back links render as links to the list.
+        var admin = _host.Client("admin");
+        Assert.Contains("<a href=\"/blackboard\"", await admin.GetStringAsync($"blackboard/*/{_moduleId}/Details?id={added.BlackBoardId}"));
+        Assert.Contains("<a href=\"/blackboard\"", await admin.GetStringAsync($"blackboard/*/{_moduleId}/Edit?id={added.BlackBoardId}"));
     }
 
     [Fact]
@@ -91,6 +95,11 @@ public class BlackBoardTests : IClassFixture<HostFixture>
     public async Task MemberReportsEntryThroughReportButtonHandler()
     {
         var added = await Add("Reported");
+        // The report button shows for a signed-in user's entry only: not on Add, not to a visitor.
+        const string button = "Report</button>";
+        Assert.Contains(button, await _host.Client("member").GetStringAsync($"blackboard/*/{_moduleId}/Details?id={added.BlackBoardId}"));
+        Assert.DoesNotContain(button, await _host.Client().GetStringAsync($"blackboard/*/{_moduleId}/Details?id={added.BlackBoardId}"));
+        Assert.DoesNotContain(button, await _host.Client("admin").GetStringAsync($"blackboard/*/{_moduleId}/Add"));
         IReportingHandler handler = new ReportSystemReportingService(_host.Client("member"), _host.SiteState);
         handler.Report(added, "spam");
         // Report does not wait for its request, so the row is looked for a few times.
