@@ -54,6 +54,13 @@ namespace JalneTro.Tests
             Assert.DoesNotContain(listed, e => e.HallOfFameId == draft.HallOfFameId);
             Assert.Contains(await Service("admin").GetHallOfFamesAsync(_moduleId), e => e.HallOfFameId == draft.HallOfFameId);
             Assert.Equal("Listed", (await Service().GetHallOfFameAsync(published.HallOfFameId, _moduleId)).Name);
+            // The default screen lists the same: Published entries to visitors and members, all to admins.
+            foreach (var (user, seesDraft) in new[] { ((string)null, false), ("member", false), ("admin", true) })
+            {
+                var page = await _host.Client(user).GetStringAsync("halloffame");
+                Assert.Contains("<h5 class=\"card-title\">Listed</h5>", page);
+                Assert.Equal(seesDraft, page.Contains("<h5 class=\"card-title\">Draft</h5>"));
+            }
         }
 
         [Fact]
@@ -166,7 +173,7 @@ namespace JalneTro.Tests
         [Fact]
         public async Task ManagerInstallsExportsImportsAndSearches()
         {
-            Seed("Portable");
+            var seeded = _host.WithScope(sp => sp.GetRequiredService<IHallOfFameRepository>().AddHallOfFame(new Entry { ModuleId = _moduleId, Name = "Portable", Year = 1999, Description = "<p>Text</p>", Image = "/Content/HallOfFame/p.jpg", Link = "https://example.org", Status = "Published", UserId = ++_nextUserId }));
             var module = new Oqtane.Models.Module { ModuleId = _moduleId };
             var (installed, content, found) = _host.WithScope(sp =>
             {
@@ -178,7 +185,9 @@ namespace JalneTro.Tests
             });
             Assert.True(installed);
             Assert.Contains("\"Name\":\"Portable\"", content);
-            Assert.Equal(2, (await Service("admin").GetHallOfFamesAsync(_moduleId)).Count(e => e.Name == "Portable"));
+            var copies = (await Service("admin").GetHallOfFamesAsync(_moduleId)).Where(e => e.Name == "Portable").ToList();
+            Assert.Equal(2, copies.Count);
+            Assert.All(copies, c => Assert.Equal((1999, "<p>Text</p>", "/Content/HallOfFame/p.jpg", "https://example.org", "Published", seeded.UserId), (c.Year, c.Description, c.Image, c.Link, c.Status, c.UserId)));
             Assert.Contains(found, s => s.Title == "Portable");
         }
     }

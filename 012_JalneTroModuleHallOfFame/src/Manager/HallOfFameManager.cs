@@ -58,7 +58,7 @@ namespace JalneTro.Module.HallOfFame.Manager
             {
                 foreach (Models.HallOfFame HallOfFame in HallOfFameList)
                 {
-                    _HallOfFameRepository.AddHallOfFame(new Models.HallOfFame { ModuleId = module.ModuleId, Name = HallOfFame.Name });
+                    _HallOfFameRepository.AddHallOfFame(new Models.HallOfFame { ModuleId = module.ModuleId, Name = HallOfFame.Name, Year = HallOfFame.Year, Description = HallOfFame.Description, Image = HallOfFame.Image, Link = HallOfFame.Link, Status = HallOfFame.Status, UserId = HallOfFame.UserId });
                 }
             }
         }
