@@ -53,19 +53,19 @@ namespace JalneTro.Tests
         }
 
         [Fact]
-        public void Uninstall_RunsEveryMigrationDown_ColumnDropsIncluded_AndInstallRestores()
+        public void UninstallEntry_RunsEveryMigrationDown_ForAnAdministrator()
         {
+            var url = $"api/host/uninstall?moduleid={_host.ModuleId("PremiumArea")}";
+            Assert.Equal(HttpStatusCode.Forbidden, _host.Client("member").PostAsync(url, null).Result.StatusCode);
+            Assert.Equal("true", _host.Client("admin").PostAsync(url, null).Result.Content.ReadAsStringAsync().Result);
+            Assert.Equal(0, Count("SELECT COUNT(*) FROM sqlite_master WHERE name IN ('JalneTroPremiumArea', 'JalneTroEngineerApplications', 'JalneTroUserPremium', 'JalneTroPremiumEvents')"));
+            Assert.Equal(0, Count("SELECT COUNT(*) FROM __EFMigrationsHistory WHERE MigrationId LIKE 'JalneTro.Module.PremiumArea.%'"));
+            // Installed again, as the next start would, for the other tests of this host.
             _host.WithScope(provider =>
             {
-                var definition = ModuleLoader.ModuleDefinitions().First(d => d.Name == "HallOfFame");
-                var manager = (Oqtane.Interfaces.IInstallable)ModuleLoader.CreateManager(provider, definition);
-                var tenant = provider.GetRequiredService<ITenantManager>().GetTenant();
-                Assert.True(manager.Uninstall(tenant));
-                Assert.Equal(0, Count("SELECT COUNT(*) FROM sqlite_master WHERE name LIKE 'JalneTroHallOfFame%'"));
-                Assert.True(manager.Install(tenant, definition.Version));
-                return 0;
+                var definition = ModuleLoader.ModuleDefinitions().First(d => d.Name == "PremiumArea");
+                return ((Oqtane.Interfaces.IInstallable)ModuleLoader.CreateManager(provider, definition)).Install(provider.GetRequiredService<ITenantManager>().GetTenant(), definition.Version);
             });
-            Assert.Equal(1, Count("SELECT COUNT(*) FROM pragma_table_info('JalneTroHallOfFame') WHERE name = 'IsReported'"));
         }
 
         [Fact]

@@ -30,9 +30,23 @@ namespace JalneTro.Module.PremiumArea.Migrations
             engineerBuilder.DropColumn("ReportCount");
             engineerBuilder.DropColumn("AdminReviewedBy");
             engineerBuilder.DropColumn("AdminReviewedAt");
-            // This class declares no Down override, so none of these dropped columns is recreated
-            // by it.
             engineerBuilder.DropColumn("AdminNote");
+        }
+
+        /// <summary>
+        /// Reverses Up by adding the columns back as the table first declared them; the values
+        /// they held are lost.
+        /// </summary>
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            var engineerBuilder = new EngineerApplicationEntityBuilder(migrationBuilder, ActiveDatabase);
+            engineerBuilder.AddStringColumn("PdfFileName", 256, false, true);
+            engineerBuilder.AddBooleanColumn("IsReported", false);
+            engineerBuilder.AddMaxStringColumn("ReportReason", true, true);
+            engineerBuilder.AddIntegerColumn("ReportCount", false);
+            engineerBuilder.AddIntegerColumn("AdminReviewedBy", true);
+            engineerBuilder.AddDateTimeColumn("AdminReviewedAt", true);
+            engineerBuilder.AddMaxStringColumn("AdminNote", false, true);
         }
     }
 }
