@@ -156,11 +156,15 @@ public class EventRegistrationTests : IClassFixture<HostFixture>
     {
         Assert.Null(await Service("member").AddEventAsync(new Event { ModuleId = _moduleId, Name = "Member", Description = "", Location = "" }));
         Assert.DoesNotContain(await Service("admin").GetEventsAsync(_moduleId), e => e.Name == "Member");
+        Assert.Contains("not authorized", await _host.Client("member").GetStringAsync($"eventregistration/*/{_moduleId}/Add"));
     }
 
     [Fact]
-    public async Task PutWithOtherIdIsRefused()
+    public async Task ListOrPutWithOtherIdIsRefused()
     {
+        // The policy passes for the module in authmoduleid; the list compares it with moduleid.
+        var other = _host.ModuleId("HallOfFame");
+        Assert.Equal(HttpStatusCode.Forbidden, (await _host.Client("member").GetAsync($"api/EventRegistration?moduleid={_moduleId}&authmoduleid={other}")).StatusCode);
         var added = await Add("Put");
         added.Name = "Changed";
         var reply = await _host.Client("admin").PutAsJsonAsync($"api/EventRegistration/{added.EventId + 1000}?authmoduleid={_moduleId}", added);
