@@ -104,7 +104,7 @@ namespace Oqtane.Infrastructure
                 })).DisableAntiforgery();
             app.MapPost("/api/host/uninstall", (int moduleid, HttpContext context) =>
                 WithManager<IInstallable>(context, moduleid, (manager, _, _) =>
-                    Results.Json(manager.Uninstall(context.RequestServices.GetRequiredService<Oqtane.Infrastructure.ITenantManager>().GetTenant())))).DisableAntiforgery();
+                    Results.Json(manager.Uninstall(context.RequestServices.GetRequiredService<ITenantManager>().GetTenant())))).DisableAntiforgery();
             app.MapGet("/api/host/search", (int moduleid, DateTime? since, HttpContext context) =>
                 WithManager<ISearchable>(context, moduleid, (manager, module, _) =>
                     Results.Json(manager.GetSearchContentsAsync(new PageModule { ModuleId = module.ModuleId, Module = module }, since ?? DateTime.MinValue).GetAwaiter().GetResult())));
