@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http.Json;
 using System.Reflection;
+using System.Security.Claims;
 using System.Threading.Tasks;
 using JalneTro.Module.EventRegistration;
 using JalneTro.Module.EventRegistration.Manager;
@@ -12,12 +13,14 @@ using JalneTro.Module.EventRegistration.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Oqtane.Infrastructure;
 using Oqtane.Repository;
 using Oqtane.Services;
+using Oqtane.Shared;
 using Oqtane.UI;
 using Xunit;
 
@@ -173,6 +176,27 @@ public class EventRegistrationTests : IClassFixture<HostFixture>
         var response = await Answer(added, true);
         reply = await _host.Client("member").PutAsJsonAsync($"api/EventRegistration/response/{added.EventId + 1000}/{_moduleId}?authmoduleid={_moduleId}", response);
         Assert.Equal(HttpStatusCode.Forbidden, reply.StatusCode);
+    }
+
+    [Fact]
+    public async Task OtherModulesEventOrOtherOwnerIsRefused()
+    {
+        // The admin edits every module: naming another one must neither move nor delete this module's event.
+        var other = _host.ModuleId("HallOfFame");
+        var added = await Add("Stays");
+        await Service("admin").UpdateEventAsync(new Event { EventId = added.EventId, ModuleId = other, Name = "Moved", Description = "", Location = "" });
+        Assert.Equal("Stays", (await Service("admin").GetEventAsync(added.EventId, _moduleId))?.Name);
+        // The controller deletes by the stored module, so the server service is called as the screens do.
+        await _host.WithScope(async sp =>
+        {
+            var claims = new[] { new Claim(ClaimTypes.NameIdentifier, UserId("admin").ToString()), new Claim(ClaimTypes.Role, RoleNames.Admin) };
+            sp.GetRequiredService<IHttpContextAccessor>().HttpContext = new DefaultHttpContext { User = new ClaimsPrincipal(new ClaimsIdentity(claims, "Test")) };
+            await sp.GetRequiredService<IEventRegistrationService>().DeleteEventAsync(added.EventId, other);
+        });
+        Assert.Contains(await Service("admin").GetEventsAsync(_moduleId), e => e.EventId == added.EventId);
+        // A member answers in their own name only.
+        Assert.Null(await Service("member").AddResponseAsync(new Response { EventRegistrationId = added.EventId, ModuleId = _moduleId, OwnerId = UserId("premium"), ResponseType = true }));
+        Assert.Empty(await Service("admin").GetEventResponses(added.EventId, _moduleId));
     }
 
     [Fact]

@@ -54,7 +54,8 @@ namespace JalneTro.Module.EventRegistration.Services
 
         public Task<Response> AddResponseAsync(Response Response)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, Response.ModuleId, PermissionNames.View))
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, Response.ModuleId, PermissionNames.View)
+                && Response.OwnerId == _accessor.HttpContext.User.UserId() && _EventRepository.GetEvent(Response.EventRegistrationId, false)?.ModuleId == Response.ModuleId)
             {
                 Response = _ResponseRepository.AddResponse(Response);
                 var evnt = _EventRepository.GetEvent(Response.EventRegistrationId);
@@ -98,7 +99,7 @@ namespace JalneTro.Module.EventRegistration.Services
 
         public Task DeleteEventAsync(int EventId, int ModuleId)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.Edit))
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.Edit) && _EventRepository.GetEvent(EventId, false)?.ModuleId == ModuleId)
             {
                 _EventRepository.DeleteEvent(EventId);
                 _logger.Log(LogLevel.Information, this, LogFunction.Delete, "Event Deleted {EventId}", EventId);
@@ -112,20 +113,20 @@ namespace JalneTro.Module.EventRegistration.Services
 
         public Task<Models.Event> GetEventAsync(int EventId, int ModuleId)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.View))
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.View) && _EventRepository.GetEvent(EventId, false)?.ModuleId == ModuleId)
             {
                 return Task.FromResult(_EventRepository.GetEvent(EventId, true));
             }
             else
             {
                 _logger.Log(LogLevel.Error, this, LogFunction.Security, "Unauthorized Event Get Attempt {ModuleId}", ModuleId);
-                return null;
+                return Task.FromResult<Models.Event>(null);
             }
         }
 
         public Task<(Models.Event, Models.Response)> GetEventDetails(int EventId, int ModuleId)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.View))
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.View) && _EventRepository.GetEvent(EventId, false)?.ModuleId == ModuleId)
             {
                 var evnt = _EventRepository.GetEvent(EventId);
                 var respond = _ResponseRepository.GetResponse(EventId, _accessor.HttpContext.User.UserId());
@@ -134,7 +135,7 @@ namespace JalneTro.Module.EventRegistration.Services
             else
             {
                 _logger.Log(LogLevel.Error, this, LogFunction.Security, "Unauthorized Event Get Attempt {ModuleId}", ModuleId);
-                return null;
+                return Task.FromResult<(Models.Event, Models.Response)>((null, null));
             }
         }
 
@@ -147,7 +148,7 @@ namespace JalneTro.Module.EventRegistration.Services
             else
             {
                 _logger.Log(LogLevel.Error, this, LogFunction.Security, "Unauthorized Event Response Get Attempt {ModuleId}", ModuleId);
-                return null;
+                return Task.FromResult<List<Response>>(null);
             }
         }
 
@@ -160,13 +161,13 @@ namespace JalneTro.Module.EventRegistration.Services
             else
             {
                 _logger.Log(LogLevel.Error, this, LogFunction.Security, "Unauthorized Events Get Attempt {ModuleId}", ModuleId);
-                return null;
+                return Task.FromResult<List<Models.Event>>(null);
             }
         }
 
         public Task<Models.Event> UpdateEventAsync(Models.Event NewEvent)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, NewEvent.ModuleId, PermissionNames.Edit))
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, NewEvent.ModuleId, PermissionNames.Edit) && _EventRepository.GetEvent(NewEvent.EventId, false)?.ModuleId == NewEvent.ModuleId)
             {
                 NewEvent = _EventRepository.UpdateEvent(NewEvent);
                 _logger.Log(LogLevel.Information, this, LogFunction.Update, "Event Updated {NewEvent}", NewEvent);
