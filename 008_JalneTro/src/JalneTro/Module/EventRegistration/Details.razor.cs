@@ -192,15 +192,15 @@ namespace JalneTro.Module.EventRegistration
         }
 
         /// <summary>
-        /// async void, because this is a click handler. Exceptions from SendResponse are not caught
-        /// here.
+        /// Click handlers return their task, so the screen renders again once the answer is saved
+        /// and exceptions from SendResponse reach the renderer.
         /// </summary>
-        private async void Zusage()
+        private async Task Zusage()
         {
             await SendResponse(true);
         }
 
-        private async void Absage()
+        private async Task Absage()
         {
             await SendResponse(false);
         }
