@@ -60,8 +60,11 @@ namespace JalneTro.Module.EventRegistration.Repository
         {
             using var db = _factory.CreateDbContext();
             Models.Event EventRegistration = db.Event.Find(EventRegistrationId);
-            db.Event.Remove(EventRegistration);
-            db.SaveChanges();
+            if (EventRegistration != null)
+            {
+                db.Event.Remove(EventRegistration);
+                db.SaveChanges();
+            }
         }
 
     }

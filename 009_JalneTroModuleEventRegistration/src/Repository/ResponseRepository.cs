@@ -42,7 +42,7 @@ namespace JalneTro.Module.EventRegistration.Repository
             }
             else
             {
-                return db.Response.AsNoTracking().FirstOrDefault(item => item.EventRegistrationId == EventRegistrationId);
+                return db.Response.AsNoTracking().FirstOrDefault(item => item.EventResponseId == EventRegistrationId);
             }
         }
 
