@@ -19,11 +19,12 @@ namespace JalneTro.Module.EventRegistration.Migrations.EntityBuilders
                 x => x.EventResponseId);
 
         /// <summary>
-        /// All three foreign keys cascade, so deleting the module, the event or the owning user
-        /// also deletes the matching responses.
+        /// The event and owner keys cascade, so deleting the event or the owning user also deletes
+        /// the matching responses; the module key does not, as the module's events already cascade
+        /// to their responses and a second path from the module is refused by some databases.
         /// </summary>
         private readonly ForeignKey<EventResponseEntityBuilder> _moduleForeignKey = new ForeignKey<EventResponseEntityBuilder>("FK_JalneTroEventResponse_Module",
-                x => x.ModuleId, "Module", "ModuleId", ReferentialAction.Cascade);
+                x => x.ModuleId, "Module", "ModuleId", ReferentialAction.NoAction);
         /// <summary>
         /// The event key points at the EventId column of the JalneTroEvent table, so that table must
         /// already exist when this one is created.
