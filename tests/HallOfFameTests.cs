@@ -9,6 +9,7 @@ using JalneTro.Module.HallOfFame.Manager;
 using JalneTro.Module.HallOfFame.Repository;
 using JalneTro.Module.HallOfFame.Services;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Oqtane.Repository;
 using UglyToad.PdfPig;
@@ -61,6 +62,10 @@ namespace JalneTro.Tests
                 Assert.Contains("<h5 class=\"card-title\">Listed</h5>", page);
                 Assert.Equal(seesDraft, page.Contains("<h5 class=\"card-title\">Draft</h5>"));
             }
+            // The details screen opens this module's entry, not another module's.
+            var foreign = _host.WithScope(sp => sp.GetRequiredService<IHallOfFameRepository>().AddHallOfFame(new Entry { ModuleId = _host.ModuleId("BlackBoard"), Name = "Fremdes Modul", Year = 2001, Status = "Published", UserId = ++_nextUserId }));
+            Assert.Contains(">Listed</h1>", await _host.Client().GetStringAsync($"halloffame/*/{_moduleId}/Details?id={published.HallOfFameId}"));
+            Assert.DoesNotContain("Fremdes Modul", await _host.Client().GetStringAsync($"halloffame/*/{_moduleId}/Details?id={foreign.HallOfFameId}"));
         }
 
         [Fact]
@@ -145,6 +150,8 @@ namespace JalneTro.Tests
             Assert.True((await Service("premium").AddHallOfFameAsync(own)).HallOfFameId > 0);
             var second = await _host.Client("premium").PostAsJsonAsync($"api/HallOfFame?authmoduleid={_moduleId}", own);
             Assert.Equal(HttpStatusCode.BadRequest, second.StatusCode);
+            var forOther = await _host.Client("member").PostAsJsonAsync($"api/HallOfFame?authmoduleid={_moduleId}", new Entry { ModuleId = _moduleId, Name = "Fremd", Year = 2015, Status = "Published", UserId = ++_nextUserId });
+            Assert.Equal(HttpStatusCode.Forbidden, forOther.StatusCode);
         }
 
         [Fact]
@@ -157,6 +164,12 @@ namespace JalneTro.Tests
             entry.Name = "Fremd";
             var other = await _host.Client("premium").PutAsJsonAsync($"api/HallOfFame/{entry.HallOfFameId}?authmoduleid={_moduleId}", entry);
             Assert.Equal(HttpStatusCode.Forbidden, other.StatusCode);
+            // A visitor's update through the server service, as a screen calls it, is refused too.
+            Assert.Null(_host.WithScope(sp =>
+            {
+                sp.GetRequiredService<IHttpContextAccessor>().HttpContext = new DefaultHttpContext();
+                return sp.GetRequiredService<IHallOfFameService>().UpdateHallOfFameAsync(entry).Result;
+            }));
             Assert.Equal("Neu", (await Service().GetHallOfFameAsync(entry.HallOfFameId, _moduleId)).Name);
         }
 

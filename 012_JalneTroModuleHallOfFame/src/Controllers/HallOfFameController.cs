@@ -92,7 +92,7 @@ namespace JalneTro.Module.HallOfFame.Controllers
         [Authorize(Policy = PolicyNames.ViewModule)]
         public async Task<Models.HallOfFame> Post([FromBody] Models.HallOfFame HallOfFame)
         {
-            if (ModelState.IsValid && IsAuthorizedEntityId(EntityNames.Module, HallOfFame.ModuleId))
+            if (ModelState.IsValid && IsAuthorizedEntityId(EntityNames.Module, HallOfFame.ModuleId) && (HallOfFame.UserId == User.UserId() || User.IsInRole(RoleNames.Admin) || User.IsInRole(RoleNames.Host)))
             {
                 // Check if user already has an entry
                 var existing = await _HallOfFameService.GetHallOfFamesAsync(HallOfFame.ModuleId);

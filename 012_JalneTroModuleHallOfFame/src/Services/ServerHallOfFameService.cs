@@ -4,6 +4,7 @@ using System.Security.Claims;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
 using Oqtane.Enums;
+using Oqtane.Extensions;
 using Oqtane.Infrastructure;
 using Oqtane.Modules;
 using Oqtane.Repository;
@@ -46,20 +47,21 @@ namespace JalneTro.Module.HallOfFame.Services
             else
             {
                 _logger.Log(LogLevel.Error, this, LogFunction.Security, "Unauthorized HallOfFame Get Attempt {ModuleId}", ModuleId);
-                return null;
+                return Task.FromResult<List<Models.HallOfFame>>(null);
             }
         }
 
         public Task<Models.HallOfFame> GetHallOfFameAsync(int HallOfFameId, int ModuleId)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.View))
+            var HallOfFame = _HallOfFameRepository.GetHallOfFame(HallOfFameId);
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.View) && HallOfFame?.ModuleId == ModuleId)
             {
-                return Task.FromResult(_HallOfFameRepository.GetHallOfFame(HallOfFameId));
+                return Task.FromResult(HallOfFame);
             }
             else
             {
                 _logger.Log(LogLevel.Error, this, LogFunction.Security, "Unauthorized HallOfFame Get Attempt {HallOfFameId} {ModuleId}", HallOfFameId, ModuleId);
-                return null;
+                return Task.FromResult<Models.HallOfFame>(null);
             }
         }
 
@@ -72,13 +74,13 @@ namespace JalneTro.Module.HallOfFame.Services
             else
             {
                 _logger.Log(LogLevel.Error, this, LogFunction.Security, "Unauthorized HallOfFame GetByUserId Attempt {UserId} {ModuleId}", UserId, ModuleId);
-                return null;
+                return Task.FromResult<Models.HallOfFame>(null);
             }
         }
 
         public Task<Models.HallOfFame> AddHallOfFameAsync(Models.HallOfFame HallOfFame)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, HallOfFame.ModuleId, PermissionNames.View))
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, HallOfFame.ModuleId, PermissionNames.View) && (HallOfFame.UserId == _accessor.HttpContext.User.UserId() || _userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, HallOfFame.ModuleId, PermissionNames.Edit)))
             {
                 HallOfFame = _HallOfFameRepository.AddHallOfFame(HallOfFame);
                 _logger.Log(LogLevel.Information, this, LogFunction.Create, "HallOfFame Added {HallOfFame}", HallOfFame);
@@ -93,7 +95,8 @@ namespace JalneTro.Module.HallOfFame.Services
 
         public Task<Models.HallOfFame> UpdateHallOfFameAsync(Models.HallOfFame HallOfFame)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, HallOfFame.ModuleId, PermissionNames.View))
+            var stored = _HallOfFameRepository.GetHallOfFame(HallOfFame.HallOfFameId, false);
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, HallOfFame.ModuleId, PermissionNames.View) && stored?.ModuleId == HallOfFame.ModuleId && (stored.UserId == _accessor.HttpContext.User.UserId() || _userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, HallOfFame.ModuleId, PermissionNames.Edit)))
             {
                 HallOfFame = _HallOfFameRepository.UpdateHallOfFame(HallOfFame);
                 _logger.Log(LogLevel.Information, this, LogFunction.Update, "HallOfFame Updated {HallOfFame}", HallOfFame);
@@ -108,7 +111,7 @@ namespace JalneTro.Module.HallOfFame.Services
 
         public Task DeleteHallOfFameAsync(int HallOfFameId, int ModuleId)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.Edit))
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.Edit) && _HallOfFameRepository.GetHallOfFame(HallOfFameId)?.ModuleId == ModuleId)
             {
                 _HallOfFameRepository.DeleteHallOfFame(HallOfFameId);
                 _logger.Log(LogLevel.Information, this, LogFunction.Delete, "HallOfFame Deleted {HallOfFameId}", HallOfFameId);
@@ -122,7 +125,7 @@ namespace JalneTro.Module.HallOfFame.Services
 
         public Task ReportAsync(int HallOfFameId, int ModuleId, string reason)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.View))
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.View) && _HallOfFameRepository.GetHallOfFame(HallOfFameId)?.ModuleId == ModuleId)
             {
                 var report = new HallOfFameReport
                 {
@@ -149,14 +152,14 @@ namespace JalneTro.Module.HallOfFame.Services
 
         public Task<List<HallOfFameReport>> GetHallOfFameReportsAsync(int HallOfFameId, int ModuleId)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.Edit))
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.Edit) && _HallOfFameRepository.GetHallOfFame(HallOfFameId)?.ModuleId == ModuleId)
             {
                 return Task.FromResult(_HallOfFameRepository.GetHallOfFameReports(HallOfFameId).ToList());
             }
             else
             {
                 _logger.Log(LogLevel.Error, this, LogFunction.Security, "Unauthorized HallOfFame Get Reports Attempt {HallOfFameId} {ModuleId}", HallOfFameId, ModuleId);
-                return null;
+                return Task.FromResult<List<HallOfFameReport>>(null);
             }
         }
 
