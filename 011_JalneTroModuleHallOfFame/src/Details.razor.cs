@@ -139,7 +139,7 @@ namespace JalneTro.Module.HallOfFame
                 builder.OpenElement(90, "div");
                 builder.AddAttribute(91, "class", "lead text-dark mb-4");
                 builder.AddAttribute(92, "style", "line-height: 1.7; font-size: 1.1rem;");
-                builder.AddContent(93, (MarkupString)(_item.Description ?? ""));
+                builder.AddContent(93, (MarkupString)new Ganss.Xss.HtmlSanitizer().Sanitize(_item.Description ?? ""));
                 builder.CloseElement();
                 builder.CloseElement();
 
@@ -283,7 +283,7 @@ namespace JalneTro.Module.HallOfFame
             builder.AddMarkupContent(106, "<i class=\"oi oi-eye me-2\"></i> PDF Vorschau\n");
             builder.CloseElement();
 
-            if (!string.IsNullOrEmpty(_item.Link))
+            if (Uri.TryCreate(_item.Link, UriKind.Absolute, out var link) && (link.Scheme == Uri.UriSchemeHttp || link.Scheme == Uri.UriSchemeHttps))
             {
                 builder.OpenElement(107, "a");
                 builder.AddAttribute(108, "href", _item.Link);
