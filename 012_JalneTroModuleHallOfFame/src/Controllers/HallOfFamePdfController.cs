@@ -207,9 +207,8 @@ namespace JalneTro.Module.HallOfFame.Controllers
             html = Regex.Replace(html, @"<ol[^>]*>(.*?)</ol>", match =>
             {
                 var listContent = match.Groups[1].Value;
-                // Without IgnoreCase here, uppercase LI tags inside a list are not found, and that
-                // list's text is dropped.
-                var items = Regex.Matches(listContent, @"<li[^>]*>(.*?)</li>", RegexOptions.Singleline);
+                // IgnoreCase as for the list itself, so uppercase LI tags are found too.
+                var items = Regex.Matches(listContent, @"<li[^>]*>(.*?)</li>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
                 int num = 1;
                 var result = "";
                 foreach (Match item in items)
@@ -227,7 +226,7 @@ namespace JalneTro.Module.HallOfFame.Controllers
             html = Regex.Replace(html, @"<ul[^>]*>(.*?)</ul>", match =>
             {
                 var listContent = match.Groups[1].Value;
-                var items = Regex.Matches(listContent, @"<li[^>]*>(.*?)</li>", RegexOptions.Singleline);
+                var items = Regex.Matches(listContent, @"<li[^>]*>(.*?)</li>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
                 var result = "";
                 foreach (Match item in items)
                 {
