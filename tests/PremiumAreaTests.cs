@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using System.Security.Claims;
 using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
@@ -13,6 +14,7 @@ using JalneTro.Module.PremiumArea.Models;
 using JalneTro.Module.PremiumArea.Repository;
 using JalneTro.Module.PremiumArea.Services;
 using JalneTro.Tests;
+using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Oqtane.Infrastructure;
@@ -89,6 +91,7 @@ public class PremiumAreaTests : IClassFixture<HostFixture>
         var app = await Submit("member", "Kran");
         Assert.Empty(await Apps("member").GetApplicationsAsync(_moduleId, "Published"));
         await Apps("admin").ApproveApplicationAsync(app.ApplicationId, _moduleId);
+        await Apps("admin").ApproveApplicationAsync(app.ApplicationId, _moduleId); // a second click grants nothing more
         Assert.Equal("Approved", (await Apps("admin").GetApplicationAsync(app.ApplicationId, _moduleId)).Status);
         var until = _host.WithScope(sp => sp.GetRequiredService<IUserPremiumRepository>().GetUserPremium(UserId("member")).PremiumUntil.Value);
         Assert.InRange(until, DateTime.UtcNow.AddMonths(12).AddDays(-1), DateTime.UtcNow.AddMonths(12).AddDays(1));
@@ -140,7 +143,8 @@ public class PremiumAreaTests : IClassFixture<HostFixture>
     [Fact]
     public async Task ColumnsLogListsColumnsAfterAllMigrations()
     {
-        var columns = (await _host.Client().GetFromJsonAsync<List<string>>("api/EngineerApplication/log")).Select(c => c.Split(' ')[0]).Order();
+        Assert.False((await _host.Client().GetAsync("api/EngineerApplication/log")).IsSuccessStatusCode);
+        var columns = (await _host.Client("admin").GetFromJsonAsync<List<string>>("api/EngineerApplication/log")).Select(c => c.Split(' ')[0]).Order();
         Assert.Equal(new[] { "ApplicationId", "UserId", "ModuleId", "FileId", "Title", "ShortDescription", "Status", "SubmittedOn", "ApprovedOn", "CreatedBy", "CreatedOn", "ModifiedBy", "ModifiedOn" }.Order(), columns);
     }
 
@@ -150,6 +154,12 @@ public class PremiumAreaTests : IClassFixture<HostFixture>
         var service = new UserContactService(_host.Client("premium"), _host.SiteState);
         Assert.Contains(await service.SearchUsersAsync("mia", _moduleId), u => u.Username == "member");
         Assert.Empty(await service.SearchUsersAsync("mi", _moduleId));
+        // The server service itself answers only for a module the caller may view.
+        var premium = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim(ClaimTypes.NameIdentifier, UserId("premium").ToString()), new Claim(ClaimTypes.Role, "Registered Users") }, "Test"));
+        var accessor = new HttpContextAccessor { HttpContext = new DefaultHttpContext { User = premium } };
+        Task<List<Oqtane.Models.User>> Search(int module) => _host.WithScope(sp => ActivatorUtilities.CreateInstance<ServerUserContactService>(sp, (IHttpContextAccessor)accessor).SearchUsersAsync("mia", module));
+        Assert.NotEmpty(await Search(_moduleId));
+        Assert.Empty(await Search(_moduleId + 1000));
     }
 
     [Fact]

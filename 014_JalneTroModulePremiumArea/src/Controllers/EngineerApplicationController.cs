@@ -203,7 +203,7 @@ namespace JalneTro.Module.PremiumArea.Controllers
         }
 
         [HttpGet("log")]
-        [AllowAnonymous]
+        [Authorize(Roles = RoleNames.Admin)]
         public IActionResult GetLog()
         {
             try 
@@ -225,6 +225,7 @@ namespace JalneTro.Module.PremiumArea.Controllers
                             while(reader.Read()) cols.Add($"{reader["name"]} ({reader["type"]})");
                             
                             if(cols.Count == 0) {
+                                reader.Close();
                                 // Check if table maybe exists with other name?
                                 cmd.CommandText = "SELECT name FROM sqlite_master WHERE type='table' AND name LIKE '%Engineer%';";
                                 using(var r2 = cmd.ExecuteReader()) { while(r2.Read()) cols.Add($"Found table: {r2["name"]}"); }

@@ -200,7 +200,7 @@ namespace JalneTro.Module.PremiumArea.Services
             if (_userPermissions.IsAuthorized(user, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.Edit)) 
             {
                 var app = _repository.GetEngineerApplication(ApplicationId);
-                if (app != null && app.ModuleId == ModuleId)
+                if (app != null && app.ModuleId == ModuleId && app.Status != "Approved")
                 {
                     app.Status = "Approved";
                     app.ApprovedOn = DateTime.UtcNow;

@@ -52,9 +52,9 @@ namespace JalneTro.Module.PremiumArea.Services
                 return Task.FromResult(new List<User>());
             }
 
-            // Anonymous callers get an empty list, not an error, so the caller cannot tell
-            // rejection from no match.
-            if (!_accessor.HttpContext.User.Identity!.IsAuthenticated)
+            // Anonymous callers and callers without View on the module get an empty list, not an
+            // error, so the caller cannot tell rejection from no match.
+            if (!_accessor.HttpContext.User.Identity!.IsAuthenticated || !_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, moduleId, PermissionNames.View))
             {
                 return Task.FromResult(new List<User>());
             }
@@ -79,10 +79,10 @@ namespace JalneTro.Module.PremiumArea.Services
 
         public Task SendMessageAsync(int recipientUserId, string message, int moduleId)
         {
-            // Unauthenticated senders and unknown recipients both return silently without creating
-            // anything.
+            // Unauthenticated senders, senders without View on the module and unknown recipients
+            // all return silently without creating anything.
             var user = _accessor.HttpContext!.User;
-            if (!user.Identity!.IsAuthenticated)
+            if (!user.Identity!.IsAuthenticated || !_userPermissions.IsAuthorized(user, _alias.SiteId, EntityNames.Module, moduleId, PermissionNames.View))
             {
                 return Task.CompletedTask;
             }
