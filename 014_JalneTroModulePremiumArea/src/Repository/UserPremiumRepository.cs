@@ -38,6 +38,7 @@ namespace JalneTro.Module.PremiumArea.Repository
                 {
                     existing.UserId = UserPremium.UserId;
                     existing.PremiumUntil = UserPremium.PremiumUntil;
+                    existing.Source = UserPremium.Source;
                     existing.ModifiedBy = UserPremium.ModifiedBy ?? "system";
                     existing.ModifiedOn = System.DateTime.UtcNow;
                     db.SaveChanges();

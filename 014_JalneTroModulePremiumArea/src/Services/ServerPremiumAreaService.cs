@@ -40,7 +40,7 @@ namespace JalneTro.Module.PremiumArea.Services
             else
             {
                 _logger.Log(LogLevel.Error, this, LogFunction.Security, "Unauthorized PremiumArea Get Attempt {ModuleId}", ModuleId);
-                return null;
+                return Task.FromResult<List<PremiumArea.Models.PremiumArea>>(null);
             }
         }
 
@@ -53,7 +53,7 @@ namespace JalneTro.Module.PremiumArea.Services
             else
             {
                 _logger.Log(LogLevel.Error, this, LogFunction.Security, "Unauthorized PremiumArea Get Attempt {PremiumAreaId} {ModuleId}", PremiumAreaId, ModuleId);
-                return null;
+                return Task.FromResult<PremiumArea.Models.PremiumArea>(null);
             }
         }
 
