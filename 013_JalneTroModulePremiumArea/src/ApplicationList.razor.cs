@@ -317,7 +317,7 @@ namespace JalneTro.Module.PremiumArea
 
         /// <summary>
         /// Both status lists are fetched one after the other; any failure in either, or in merging,
-        /// leaves the list null and the page stuck on the loading text.
+        /// leaves the list null and the page on the loading text, with the error as a module message.
         /// </summary>
         protected override async Task OnInitializedAsync()
         {
@@ -351,6 +351,7 @@ namespace JalneTro.Module.PremiumArea
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                AddModuleMessage("Fehler beim Laden: " + ex.Message, Oqtane.Modules.MessageType.Error);
                 _applications = null;
             }
         }

@@ -239,8 +239,11 @@ namespace JalneTro.Module.PremiumArea
             }
             catch (Exception ex)
             {
-                // On failure the blank form stays shown and the error reaches only the console.
+                // On failure the form is hidden and the error shown, so no second application can
+                // be submitted over the stored one.
                 System.Console.WriteLine(ex.Message);  
+                _showForm = false;
+                _message = "Fehler: " + ex.Message;
             }
             
         }

@@ -21,12 +21,12 @@ namespace JalneTro.Module.PremiumArea.Services
         private string Apiurl => CreateApiUrl("UserContact");
 
         /// <summary>
-        /// query is placed in the path unencoded, so spaces or '/' in a search term change the
-        /// route.
+        /// query is escaped into the path, so '/', '?' or '#' in a search term cannot change the
+        /// route or cut off the module id.
         /// </summary>
         public async Task<List<User>> SearchUsersAsync(string query, int moduleId)
         {
-            return await GetJsonAsync<List<User>>(CreateAuthorizationPolicyUrl($"{Apiurl}/search/{query}?moduleid={moduleId}", EntityNames.Module, moduleId));
+            return await GetJsonAsync<List<User>>(CreateAuthorizationPolicyUrl($"{Apiurl}/search/{System.Uri.EscapeDataString(query)}?moduleid={moduleId}", EntityNames.Module, moduleId));
         }
 
         public async Task SendMessageAsync(int recipientUserId, string message, int moduleId)
