@@ -127,6 +127,10 @@ public class PremiumAreaTests : IClassFixture<HostFixture>
         await service.UpdatePremiumAreaAsync(area);
         Assert.Equal("Labor", (await service.GetPremiumAreaAsync(area.PremiumAreaId, _moduleId)).Name);
         Assert.Contains(await service.GetPremiumAreasAsync(_moduleId), a => a.PremiumAreaId == area.PremiumAreaId);
+        area.ModuleId = _host.ModuleId("BlackBoard");
+        area.Name = "Fremd";
+        await service.UpdatePremiumAreaAsync(area);
+        Assert.Equal("Labor", (await service.GetPremiumAreaAsync(area.PremiumAreaId, _moduleId)).Name);
         await service.DeletePremiumAreaAsync(area.PremiumAreaId, _moduleId);
         Assert.DoesNotContain(await service.GetPremiumAreasAsync(_moduleId), a => a.PremiumAreaId == area.PremiumAreaId);
         Assert.Null(await new PremiumAreaService(_host.Client("member"), _host.SiteState).AddPremiumAreaAsync(new PremiumArea { ModuleId = _moduleId, Name = "Member" }));

@@ -46,9 +46,10 @@ namespace JalneTro.Module.PremiumArea.Services
 
         public Task<PremiumArea.Models.PremiumArea> GetPremiumAreaAsync(int PremiumAreaId, int ModuleId)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.View))
+            var PremiumArea = _PremiumAreaRepository.GetPremiumArea(PremiumAreaId);
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.View) && PremiumArea?.ModuleId == ModuleId)
             {
-                return Task.FromResult(_PremiumAreaRepository.GetPremiumArea(PremiumAreaId));
+                return Task.FromResult(PremiumArea);
             }
             else
             {
@@ -74,7 +75,7 @@ namespace JalneTro.Module.PremiumArea.Services
 
         public Task<PremiumArea.Models.PremiumArea> UpdatePremiumAreaAsync(PremiumArea.Models.PremiumArea PremiumArea)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, PremiumArea.ModuleId, PermissionNames.Edit))
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, PremiumArea.ModuleId, PermissionNames.Edit) && _PremiumAreaRepository.GetPremiumArea(PremiumArea.PremiumAreaId, false)?.ModuleId == PremiumArea.ModuleId)
             {
                 PremiumArea = _PremiumAreaRepository.UpdatePremiumArea(PremiumArea);
                 _logger.Log(LogLevel.Information, this, LogFunction.Update, "PremiumArea Updated {PremiumArea}", PremiumArea);
@@ -89,7 +90,7 @@ namespace JalneTro.Module.PremiumArea.Services
 
         public Task DeletePremiumAreaAsync(int PremiumAreaId, int ModuleId)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.Edit))
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.Edit) && _PremiumAreaRepository.GetPremiumArea(PremiumAreaId, false)?.ModuleId == ModuleId)
             {
                 _PremiumAreaRepository.DeletePremiumArea(PremiumAreaId);
                 _logger.Log(LogLevel.Information, this, LogFunction.Delete, "PremiumArea Deleted {PremiumAreaId}", PremiumAreaId);
