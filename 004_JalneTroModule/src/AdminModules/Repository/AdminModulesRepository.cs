@@ -61,8 +61,11 @@ namespace JalneTro.Module.AdminModules.Repository
         {
             using var db = _factory.CreateDbContext();
             AdminModules.Models.AdminModules AdminModules = db.AdminModules.Find(AdminModulesId);
-            db.AdminModules.Remove(AdminModules);
-            db.SaveChanges();
+            if (AdminModules != null)
+            {
+                db.AdminModules.Remove(AdminModules);
+                db.SaveChanges();
+            }
         }
 
 

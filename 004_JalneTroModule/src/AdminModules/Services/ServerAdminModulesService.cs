@@ -54,20 +54,21 @@ namespace JalneTro.Module.AdminModules.Services
             else
             {
                 _logger.Log(LogLevel.Error, this, Oqtane.Enums.LogFunction.Security, "Unauthorized AdminModules Get Attempt {ModuleId}", ModuleId);
-                return null;
+                return Task.FromResult<List<JalneTro.Module.AdminModules.Models.AdminModules>>(null);
             }
         }
 
         public Task<JalneTro.Module.AdminModules.Models.AdminModules> GetAdminModulesAsync(int AdminModulesId, int ModuleId)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.View))
+            var AdminModules = _AdminModulesRepository.GetAdminModules(AdminModulesId);
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.View) && AdminModules?.ModuleId == ModuleId)
             {
-                return Task.FromResult(_AdminModulesRepository.GetAdminModules(AdminModulesId));
+                return Task.FromResult(AdminModules);
             }
             else
             {
                 _logger.Log(LogLevel.Error, this, Oqtane.Enums.LogFunction.Security, "Unauthorized AdminModules Get Attempt {AdminModulesId} {ModuleId}", AdminModulesId, ModuleId);
-                return null;
+                return Task.FromResult<JalneTro.Module.AdminModules.Models.AdminModules>(null);
             }
         }
 
@@ -88,7 +89,7 @@ namespace JalneTro.Module.AdminModules.Services
 
         public Task<JalneTro.Module.AdminModules.Models.AdminModules> UpdateAdminModulesAsync(JalneTro.Module.AdminModules.Models.AdminModules AdminModules)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, AdminModules.ModuleId, PermissionNames.Edit))
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, AdminModules.ModuleId, PermissionNames.Edit) && _AdminModulesRepository.GetAdminModules(AdminModules.AdminModulesId)?.ModuleId == AdminModules.ModuleId)
             {
                 AdminModules = _AdminModulesRepository.UpdateAdminModules(AdminModules);
                 _logger.Log(LogLevel.Information, this, Oqtane.Enums.LogFunction.Update, "AdminModules Updated {AdminModules}", AdminModules);
@@ -103,7 +104,7 @@ namespace JalneTro.Module.AdminModules.Services
 
         public Task DeleteAdminModulesAsync(int AdminModulesId, int ModuleId)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.Edit))
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.Edit) && _AdminModulesRepository.GetAdminModules(AdminModulesId)?.ModuleId == ModuleId)
             {
                 _AdminModulesRepository.DeleteAdminModules(AdminModulesId);
                 _logger.Log(LogLevel.Information, this, Oqtane.Enums.LogFunction.Delete, "AdminModules Deleted {AdminModulesId}", AdminModulesId);
@@ -127,7 +128,7 @@ namespace JalneTro.Module.AdminModules.Services
             else
             {
                 _logger.Log(LogLevel.Error, this, Oqtane.Enums.LogFunction.Security, "Unauthorized AdminModules Get Roles Attempt {ModuleId}", ModuleId);
-                return null;
+                return Task.FromResult<List<Oqtane.Models.Role>>(null);
             }
         }
 
@@ -144,7 +145,7 @@ namespace JalneTro.Module.AdminModules.Services
             else
             {
                 _logger.Log(LogLevel.Error, this, Oqtane.Enums.LogFunction.Security, "Unauthorized AdminModules Get Roles Attempt {AdminModulesId} {ModuleId}", EmailFields.AdminModulesId, EmailFields.ModuleId);
-                return null;
+                return Task.FromResult<EmailFields>(null);
             }
         }
 
@@ -168,7 +169,7 @@ namespace JalneTro.Module.AdminModules.Services
                     var identityUser = await _identityUserManager.FindByNameAsync(user.Username);
                     var body = template.Content;
                     var token = await _identityUserManager.GeneratePasswordResetTokenAsync(identityUser);
-                    var absoluteUri = _alias.Protocol + _alias.Name + "/reset?name=" + user.Username + "&token=" + System.Net.WebUtility.UrlEncode(token);
+                    var absoluteUri = _alias.Protocol + _alias.Name + "/reset?name=" + System.Net.WebUtility.UrlEncode(user.Username) + "&token=" + System.Net.WebUtility.UrlEncode(token);
                     body = body.Replace("[UserDisplayName]", user.DisplayName);
                     body = body.Replace("[URL]", absoluteUri);
                     var notification = new Oqtane.Models.Notification(_alias.SiteId, user, template.Name, body, DateTime.UtcNow.AddDays(emailsSent / 100));

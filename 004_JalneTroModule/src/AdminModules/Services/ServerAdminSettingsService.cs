@@ -53,7 +53,7 @@ namespace JalneTro.Module.AdminModules.Services
             else
             {
                 _logger.Log(LogLevel.Error, this, Oqtane.Enums.LogFunction.Security, "Unauthorized AdminModules Get Attempt {ModuleId}", ModuleId);
-                return null;
+                return Task.FromResult<AdminSetting>(null);
             }
         }
 
@@ -68,7 +68,7 @@ namespace JalneTro.Module.AdminModules.Services
             else
             {
                 _logger.Log(LogLevel.Error, this, Oqtane.Enums.LogFunction.Security, "Unauthorized AdminModules Get Attempt {ModuleId}", AdminSettings.ModuleId);
-                return null;
+                return Task.FromResult<AdminSetting>(null);
             }
         }
 
