@@ -61,8 +61,11 @@ namespace JalneTro.Module.ReportSystem.Repository
         {
             using var db = _factory.CreateDbContext();
             Reporting Reporting = db.Reportings.Find(ReportingID); 
-            db.Reportings.Remove(Reporting);
-            db.SaveChanges();
+            if (Reporting != null)
+            {
+                db.Reportings.Remove(Reporting);
+                db.SaveChanges();
+            }
         }
     }
 }

@@ -3,6 +3,7 @@ using Oqtane.Models;
 using Oqtane.Enums;
 using Oqtane.Infrastructure;
 using Oqtane.Security;
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Linq;
@@ -61,7 +62,7 @@ namespace JalneTro.Module.ReportSystem.Services
         {
             if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.View))
             {
-                return Task.FromResult(_reportSystemRepository.GetReportings().ToList());
+                return Task.FromResult(_reportSystemRepository.GetReportings().Where(r => r.ModuleId == ModuleId).ToList());
             }
             else
             {
@@ -72,9 +73,10 @@ namespace JalneTro.Module.ReportSystem.Services
 
         public Task<Reporting> GetReportAsync(int ReportableId, int ModuleId)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.View))
+            Reporting reporting = _reportSystemRepository.GetReporting(ReportableId);
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.View) && reporting?.ModuleId == ModuleId)
             {
-                return Task.FromResult(_reportSystemRepository.GetReporting(ReportableId));
+                return Task.FromResult(reporting);
             }
             else
             {
@@ -85,7 +87,7 @@ namespace JalneTro.Module.ReportSystem.Services
 
         public Task<Reporting> UpdateReport(Reporting Reporting)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, Reporting.ModuleId, PermissionNames.Edit))
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, Reporting.ModuleId, PermissionNames.Edit) && _reportSystemRepository.GetReporting(Reporting.ReportingID)?.ModuleId == Reporting.ModuleId)
             {
                 Reporting = _reportSystemRepository.UpdateReporting(Reporting);
                 _logger.Log(LogLevel.Information, this, LogFunction.Update, "Reporting Updated {Reporting}", Reporting);
@@ -99,7 +101,7 @@ namespace JalneTro.Module.ReportSystem.Services
         }
         public Task DeleteReportingAsync(int ReportingId, int ModuleId)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.Edit))
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.Edit) && _reportSystemRepository.GetReporting(ReportingId)?.ModuleId == ModuleId)
             {
                 _reportSystemRepository.DeleteReporting(ReportingId);
                 _logger.Log(LogLevel.Information, this, LogFunction.Delete, "Reporting Deleted {ReportingId}", ReportingId);
@@ -113,22 +115,29 @@ namespace JalneTro.Module.ReportSystem.Services
 
         public async void Report(IReportable reportable, string note)
         {
-            Reporting reporting = await CreateReportAsync(
-                 new Reporting()
-                 {
-                     ModuleId = reportable.ModuleID,
-                     EntityId = reportable.EntityID,
-                     UserName = reportable.UserName,
-                     Note = note,
-                     Reason = "Default Reason"
-                 });
-            if (reporting != null)
+            try
             {
-                _logger.Log(LogLevel.Information, this, LogFunction.Delete, "Reporting recieved {ReportingId}", reporting.ReportingID);
+                Reporting reporting = await CreateReportAsync(
+                     new Reporting()
+                     {
+                         ModuleId = reportable.ModuleID,
+                         EntityId = reportable.EntityID,
+                         UserName = reportable.UserName,
+                         Note = note,
+                         Reason = "Default Reason"
+                     });
+                if (reporting != null)
+                {
+                    _logger.Log(LogLevel.Information, this, LogFunction.Delete, "Reporting recieved {ReportingId}", reporting.ReportingID);
+                }
+                else
+                {
+                    _logger.Log(LogLevel.Error, this, LogFunction.Security, "Unauthorized Reporting Delete Attempt {EntityId} {ModuleId}", reportable.EntityID, reportable.ModuleID);
+                }
             }
-            else
+            catch (Exception ex)
             {
-                _logger.Log(LogLevel.Error, this, LogFunction.Security, "Unauthorized Reporting Delete Attempt {EntityId} {ModuleId}", reportable.EntityID, reportable.ModuleID);
+                _logger.Log(LogLevel.Error, this, LogFunction.Create, ex, "Reporting Create Failed {EntityId} {ModuleId} {Error}", reportable.EntityID, reportable.ModuleID, ex.Message);
             }
         }
     }
