@@ -59,23 +59,31 @@ namespace JalneTro.Module.AdminMassMailing
 
         private int? userCount { get; set; }
         /// <summary>
-        /// Runs fire-and-forget from the property setter, so it cannot be awaited and an exception
-        /// here is not caught by this page. StateHasChanged is needed because the count arrives
-        /// after the render that the selection change triggered.
+        /// Runs fire-and-forget from the property setter, so it cannot be awaited; it catches its
+        /// own exceptions and shows them as the load error message. StateHasChanged is needed
+        /// because the count arrives after the render that the selection change triggered.
         /// </summary>
         private async void RefetchUserCount()
         {
-            var ef = new EmailFields
+            try
             {
-                Role = selectedRole,
-                AdminModulesId = _id,
-                ModuleId = ModuleState.ModuleId
-            };
-            ef = await AdminModulesService.PostUsercountInRole(ef);
-            // Once a count has arrived, the count row and the send dialog are rendered. Later role
-            // changes refresh the value but never hide them again.
-            userCount = ef.UserCount;
-            StateHasChanged();
+                var ef = new EmailFields
+                {
+                    Role = selectedRole,
+                    AdminModulesId = _id,
+                    ModuleId = ModuleState.ModuleId
+                };
+                ef = await AdminModulesService.PostUsercountInRole(ef);
+                // Once a count has arrived, the count row and the send dialog are rendered. Later role
+                // changes refresh the value but never hide them again.
+                userCount = ef.UserCount;
+                StateHasChanged();
+            }
+            catch (Exception ex)
+            {
+                await logger.LogError(ex, "Error Loading AdminModules {AdminModulesId} {Error}", _id, ex.Message);
+                AddModuleMessage(Localizer["Message.LoadError"], MessageType.Error);
+            }
         }
 
         public override SecurityAccessLevel SecurityAccessLevel { get { return SecurityAccessLevel.Edit; } }
