@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Reflection;
+using System.Security.Claims;
 using System.Threading.Tasks;
 using JalneTro.Module.AdminModules.Models;
 using JalneTro.Module.AdminModules.Services;
@@ -14,6 +15,7 @@ using JalneTro.Module.ReportSystem.Models;
 using JalneTro.Module.ReportSystem.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -218,6 +220,37 @@ namespace JalneTro.Tests
             Assert.NotNull(await Reports("admin").GetReportAsync(report.ReportingID, _moduleId));
             await Reports("admin").DeleteReportingAsync(report.ReportingID, _moduleId);
             Assert.Null(await Reports("admin").GetReportAsync(report.ReportingID, _moduleId));
+        }
+
+        [Fact]
+        public async Task ItemsOfAnotherModuleAreNotReadOrChangedUnderThisModule()
+        {
+            int other = _host.ModuleId("BlackBoard");
+            var template = await Service().AddAdminModulesAsync(new Template { ModuleId = other, Name = "Other", Content = "Text of the other module" });
+            var report = await Reports("admin").CreateReportAsync(new Reporting { ModuleId = other, EntityId = 1, Note = "other", Reason = "r", UserName = "admin" });
+            Assert.DoesNotContain("Text of the other module", await _host.Client("admin").GetStringAsync($"adminmassmailing/*/{_moduleId}/Edit?id={template.AdminModulesId}"));
+            Assert.DoesNotContain(await Reports("member").GetReportsAsync(_moduleId), r => r.ReportingID == report.ReportingID);
+            Assert.Null(await Reports("member").GetReportAsync(report.ReportingID, _moduleId));
+            template.ModuleId = report.ModuleId = _moduleId;
+            template.Content = report.Note = "moved";
+            await Service().UpdateAdminModulesAsync(template);
+            await Reports("admin").UpdateReport(report);
+            // The screens call the server services directly, under the circuit's user.
+            _host.WithScope(sp =>
+            {
+                var accessor = sp.GetRequiredService<IHttpContextAccessor>();
+                accessor.HttpContext = new DefaultHttpContext { User = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim(ClaimTypes.NameIdentifier, "1"), new Claim(ClaimTypes.Name, "admin"), new Claim(ClaimTypes.Role, "Administrators") }, "test")) };
+                sp.GetRequiredService<IAdminModulesService>().DeleteAdminModulesAsync(template.AdminModulesId, _moduleId);
+                sp.GetRequiredService<IReportSystemReportingService>().DeleteReportingAsync(report.ReportingID, _moduleId);
+                accessor.HttpContext = new DefaultHttpContext();
+                var settings = sp.GetRequiredService<IAdminSettingsService>();
+                Assert.Null(settings.SetAdminSettingsAsync(new AdminSetting { ModuleId = _moduleId, TokenLifetime = 9 }).Result);
+                Assert.Null(settings.GetAdminSettingsAsync(0).Result);
+                accessor.HttpContext = null;
+                return 0;
+            });
+            Assert.Equal("Text of the other module", (await Service().GetAdminModulesAsync(template.AdminModulesId, other)).Content);
+            Assert.Equal("other", (await Reports("admin").GetReportAsync(report.ReportingID, other)).Note);
         }
 
         [Fact]
