@@ -113,9 +113,10 @@ namespace JalneTro.Module.EventRegistration.Services
 
         public Task<Models.Event> GetEventAsync(int EventId, int ModuleId)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.View) && _EventRepository.GetEvent(EventId, false)?.ModuleId == ModuleId)
+            var evnt = _EventRepository.GetEvent(EventId, true);
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.View) && evnt?.ModuleId == ModuleId)
             {
-                return Task.FromResult(_EventRepository.GetEvent(EventId, true));
+                return Task.FromResult(evnt);
             }
             else
             {
@@ -126,9 +127,9 @@ namespace JalneTro.Module.EventRegistration.Services
 
         public Task<(Models.Event, Models.Response)> GetEventDetails(int EventId, int ModuleId)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.View) && _EventRepository.GetEvent(EventId, false)?.ModuleId == ModuleId)
+            var evnt = _EventRepository.GetEvent(EventId);
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.View) && evnt?.ModuleId == ModuleId)
             {
-                var evnt = _EventRepository.GetEvent(EventId);
                 var respond = _ResponseRepository.GetResponse(EventId, _accessor.HttpContext.User.UserId());
                 return Task.FromResult((evnt, respond));
             }
