@@ -396,7 +396,7 @@ namespace JalneTro.Module.HallOfFame
                     _parameters = ReportingComponent.ConstructParameterList(_item, RenderModeBoundary);
                 }
 
-                if (_item != null && _item.IsReported && Oqtane.Security.UserSecurity.IsAuthorized(PageState.User, "Administrators;Host Users"))
+                if (_item != null && _item.IsReported && Oqtane.Security.UserSecurity.IsAuthorized(PageState.User, AdminRoles))
                 {
                     _reports = await HallOfFameService.GetHallOfFameReportsAsync(_id, ModuleState.ModuleId);
                 }
