@@ -316,7 +316,7 @@ namespace JalneTro.Module.HallOfFame
             {
                 builder.OpenComponent<DynamicComponent>(123);
                 builder.AddComponentParameter(124, "Type", ReportingComponent.ReportType);
-                builder.AddComponentParameter(125, "Parameters", (IDictionary<string, object>)_parameters);
+                builder.AddComponentParameter(125, "Parameters", _parameters);
                 builder.CloseComponent();
             }
 
