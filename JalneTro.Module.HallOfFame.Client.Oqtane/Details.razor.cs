@@ -416,8 +416,7 @@ namespace JalneTro.Module.HallOfFame
 
         private void ShowPdfPreview()
         {
-            var pdfApiUrl = $"{GetPdfApiBase()}?moduleid={ModuleState.ModuleId}&id={_id}&authmoduleid={ModuleState.ModuleId}";
-            _pdfPreviewUrl = pdfApiUrl;
+            _pdfPreviewUrl = $"{GetPdfApiBase()}?moduleid={ModuleState.ModuleId}&id={_id}&authmoduleid={ModuleState.ModuleId}";
             _showPdfModal = true;
         }
 
