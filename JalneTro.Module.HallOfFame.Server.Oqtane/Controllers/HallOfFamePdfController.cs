@@ -209,15 +209,15 @@ namespace JalneTro.Module.HallOfFame.Controllers
                 var listContent = match.Groups[1].Value;
                 // IgnoreCase as for the list itself, so uppercase LI tags are found too.
                 var items = Regex.Matches(listContent, @"<li[^>]*>(.*?)</li>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-                int num = 1;
+                int itemNumber = 1;
                 var result = "";
                 foreach (Match item in items)
                 {
                     var itemText = StripHtmlTags(item.Groups[1].Value).Trim();
-                    if (!string.IsNullOrEmpty(itemText)) result += $"\n{num}. {itemText}";
+                    if (!string.IsNullOrEmpty(itemText)) result += $"\n{itemNumber}. {itemText}";
                     // The number is advanced for empty items too, so "<li></li><li>b</li>" gives
                     // "2. b".
-                    num++;
+                    itemNumber++;
                 }
                 return result;
             }, RegexOptions.IgnoreCase | RegexOptions.Singleline);
