@@ -11,6 +11,7 @@ using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;
 using Oqtane.Controllers;
+using Oqtane.Shared;
 using JalneTro.Module.HallOfFame.Services;
 using System.Text.RegularExpressions;
 
@@ -33,12 +34,12 @@ namespace JalneTro.Module.HallOfFame.Controllers
         }
 
         [HttpGet]
-        [Authorize(Policy = "ViewModule")]
+        [Authorize(Policy = PolicyNames.ViewModule)]
         public async Task<IActionResult> Get(string moduleid, bool download = false, int? id = null)
         {
             // A moduleid that does not parse as an int, or that is not authorized for this
             // request, ends in the Forbid branch below.
-            if (int.TryParse(moduleid, out int ModuleId) && IsAuthorizedEntityId("Module", ModuleId))
+            if (int.TryParse(moduleid, out int ModuleId) && IsAuthorizedEntityId(EntityNames.Module, ModuleId))
             {
                 List<Models.HallOfFame> hallOfFames = await _hallOfFameService.GetHallOfFamesAsync(ModuleId);
                 // Only entries with Status exactly "Published" are exported; the comparison is
