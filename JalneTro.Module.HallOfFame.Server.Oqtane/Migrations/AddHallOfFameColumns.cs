@@ -17,10 +17,6 @@ namespace JalneTro.Module.HallOfFame.Migrations
 
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            // The entity builder is created but never used; all columns below are added directly
-            // by name, so the table name string must match the one the builder would create.
-            var entityBuilder = new HallOfFameEntityBuilder(migrationBuilder, ActiveDatabase);
-
             // Existing rows receive 0 because the column is non-nullable; readers must treat a
             // Year of 0 as unset.
             migrationBuilder.AddColumn<int>(
