@@ -228,7 +228,7 @@ namespace JalneTro.Module.PremiumArea.Controllers
                                 reader.Close();
                                 // Check if table maybe exists with other name?
                                 cmd.CommandText = "SELECT name FROM sqlite_master WHERE type='table' AND name LIKE '%Engineer%';";
-                                using(var r2 = cmd.ExecuteReader()) { while(r2.Read()) cols.Add($"Found table: {r2["name"]}"); }
+                                using(var tableReader = cmd.ExecuteReader()) { while(tableReader.Read()) cols.Add($"Found table: {tableReader["name"]}"); }
                             }
                             return Ok(cols);
                         }
@@ -315,7 +315,7 @@ namespace JalneTro.Module.PremiumArea.Controllers
                     // The `Name` property stores only the filename (uniqueName), NOT the full path.
                     // The `Path` property converts Name into Content/Tenants/{tid}/Sites/{sid}/{folder}/{name}.
                     // Storing a full server path in Name breaks Path() and causes DB errors.
-                    var f = new Oqtane.Models.File { 
+                    var fileRecord = new Oqtane.Models.File { 
                         FolderId = folder.FolderId, 
                         Name = uniqueName,  // <-- RELATIVE: just the filename, no directory!
                         Extension = ext.Substring(1), 
@@ -324,8 +324,8 @@ namespace JalneTro.Module.PremiumArea.Controllers
                         ImageWidth = 0
                     };
                     try {
-                        f = _files.AddFile(f);
-                        return Ok(new { id = f.FileId, name = file.FileName });
+                        fileRecord = _files.AddFile(fileRecord);
+                        return Ok(new { id = fileRecord.FileId, name = file.FileName });
                     }
                     catch(System.Exception ex)
                     {

@@ -61,7 +61,7 @@ namespace JalneTro.Module.PremiumArea.Services
             userPremium.ModifiedOn = now;
             _userPremiumRepository.SaveUserPremium(userPremium);
 
-            var events = new PremiumEvent
+            var premiumEvent = new PremiumEvent
             {
                 UserId = userId,
                 DeltaDays = actualDeltaDays,
@@ -70,7 +70,7 @@ namespace JalneTro.Module.PremiumArea.Services
                 CreatedOn = now,
                 ModifiedOn = now
             };
-            _userPremiumRepository.AddPremiumEvent(events);
+            _userPremiumRepository.AddPremiumEvent(premiumEvent);
             
             _logger.Log(LogLevel.Information, this, LogFunction.Update, "Granted Premium for User {UserId} until {Until}", userId, newExpiry);
         }

@@ -113,7 +113,7 @@ namespace JalneTro.Module.PremiumArea.Services
             _notificationRepository.AddNotification(notification);
 
             // 2. Also create a notification for the recipient's email
-            var notification2 = new Oqtane.Models.Notification
+            var emailNotification = new Oqtane.Models.Notification
             {
                 SiteId = _alias.SiteId,
                 FromUserId = senderId,
@@ -127,7 +127,7 @@ namespace JalneTro.Module.PremiumArea.Services
             };
             // The second record targets the recipient's e-mail; every interpolated value in the
             // HTML body is HTML-encoded so user text cannot inject markup.
-            _notificationRepository.AddNotification(notification2);
+            _notificationRepository.AddNotification(emailNotification);
 
             // Only the ids are logged, never the message text.
             _logger.Log(LogLevel.Information, this, LogFunction.Create, "Message sent from {SenderId} to {RecipientId}", senderId, recipientUserId);
