@@ -43,9 +43,9 @@ namespace JalneTro.Module.PremiumArea.Controllers
         [Authorize(Policy = "ViewModule")]
         public async Task<IEnumerable<EngineerApplication>> Get(string moduleid)
         {
-            if (int.TryParse(moduleid, out int id) && IsAuthorizedEntityId(EntityNames.Module, id))
+            if (int.TryParse(moduleid, out int moduleId) && IsAuthorizedEntityId(EntityNames.Module, moduleId))
             {
-                return await _service.GetApplicationsAsync(id);
+                return await _service.GetApplicationsAsync(moduleId);
             }
             else
             {
@@ -60,9 +60,9 @@ namespace JalneTro.Module.PremiumArea.Controllers
         [Authorize(Policy = "ViewModule")]
         public async Task<IEnumerable<EngineerApplication>> GetByStatus(string status, string moduleid)
         {
-             if (int.TryParse(moduleid, out int id) && IsAuthorizedEntityId(EntityNames.Module, id))
+             if (int.TryParse(moduleid, out int moduleId) && IsAuthorizedEntityId(EntityNames.Module, moduleId))
             {
-                return await _service.GetApplicationsAsync(id, status);
+                return await _service.GetApplicationsAsync(moduleId, status);
             }
             else
             {

@@ -25,9 +25,9 @@ namespace JalneTro.Module.PremiumArea.Controllers
         [Authorize(Policy = "ViewModule")]
         public async Task<IEnumerable<User>> Search(string query, string moduleid)
         {
-            if (int.TryParse(moduleid, out int id) && IsAuthorizedEntityId(EntityNames.Module, id))
+            if (int.TryParse(moduleid, out int moduleId) && IsAuthorizedEntityId(EntityNames.Module, moduleId))
             {
-                return await _service.SearchUsersAsync(query, id);
+                return await _service.SearchUsersAsync(query, moduleId);
             }
             else
             {
@@ -40,9 +40,9 @@ namespace JalneTro.Module.PremiumArea.Controllers
         [Authorize(Policy = "ViewModule")]
         public async Task Send(int recipientId, string message, string moduleid)
         {
-            if (int.TryParse(moduleid, out int id) && IsAuthorizedEntityId(EntityNames.Module, id))
+            if (int.TryParse(moduleid, out int moduleId) && IsAuthorizedEntityId(EntityNames.Module, moduleId))
             {
-                await _service.SendMessageAsync(recipientId, message, id);
+                await _service.SendMessageAsync(recipientId, message, moduleId);
             }
             else
             {
