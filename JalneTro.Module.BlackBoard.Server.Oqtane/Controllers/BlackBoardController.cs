@@ -31,9 +31,9 @@ namespace JalneTro.Module.BlackBoard.Controllers
         [Authorize(Policy = PolicyNames.ViewModule)]
         public async Task<IEnumerable<Models.BlackBoard>> Get(string moduleid)
         {
-            if (int.TryParse(moduleid, out int module) && IsAuthorizedEntityId(EntityNames.Module, module))
+            if (int.TryParse(moduleid, out int moduleId) && IsAuthorizedEntityId(EntityNames.Module, moduleId))
             {
-                return await _BlackBoardService.GetBlackBoardsAsync(module);
+                return await _BlackBoardService.GetBlackBoardsAsync(moduleId);
             }
             else
             {
