@@ -10,8 +10,8 @@ namespace JalneTro.Module.EventRegistration.Repository
     {
         IEnumerable<Response> GetResponses(int ModuleId);
         IEnumerable<Response> GetResponses(int EventId, int ModuleId);
-        Response GetResponse(int EventRegistrationId);
-        Response GetResponse(int EventRegistrationId, bool tracking);
+        Response GetResponse(int EventResponseId);
+        Response GetResponse(int EventResponseId, bool tracking);
         /// <summary>
         /// This overload and the single-id overload with a tracking flag both take two ints; calls
         /// bind by argument type, not by parameter name.

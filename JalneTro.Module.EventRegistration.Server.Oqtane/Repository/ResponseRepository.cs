@@ -28,21 +28,21 @@ namespace JalneTro.Module.EventRegistration.Repository
         }
 
 
-        public Response GetResponse(int EventRegistrationId)
+        public Response GetResponse(int EventResponseId)
         {
-            return GetResponse(EventRegistrationId, true);
+            return GetResponse(EventResponseId, true);
         }
 
-        public Response GetResponse(int EventRegistrationId, bool tracking)
+        public Response GetResponse(int EventResponseId, bool tracking)
         {
             using var db = _factory.CreateDbContext();
             if (tracking)
             {
-                return db.Response.Find(EventRegistrationId);
+                return db.Response.Find(EventResponseId);
             }
             else
             {
-                return db.Response.AsNoTracking().FirstOrDefault(item => item.EventResponseId == EventRegistrationId);
+                return db.Response.AsNoTracking().FirstOrDefault(item => item.EventResponseId == EventResponseId);
             }
         }
 
@@ -88,11 +88,11 @@ namespace JalneTro.Module.EventRegistration.Repository
         }
 
 
-        public void DeleteResponse(int EventRegistrationId)
+        public void DeleteResponse(int EventResponseId)
         {
             using var db = _factory.CreateDbContext();
-            Response EventRegistration = db.Response.Find(EventRegistrationId);
-            db.Response.Remove(EventRegistration);
+            Response EventResponse = db.Response.Find(EventResponseId);
+            db.Response.Remove(EventResponse);
             db.SaveChanges();
         }
 
