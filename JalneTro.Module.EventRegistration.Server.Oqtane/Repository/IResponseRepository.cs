@@ -13,7 +13,7 @@ namespace JalneTro.Module.EventRegistration.Repository
         Response GetResponse(int EventResponseId);
         Response GetResponse(int EventResponseId, bool tracking);
         /// <summary>
-        /// This overload and the single-id overload with a tracking flag both take two ints; calls
+        /// This overload and the single-id overload with a tracking flag both take two arguments; calls
         /// bind by argument type, not by parameter name.
         /// </summary>
         Response GetResponse(int EventId, int OwnerId);
