@@ -59,9 +59,9 @@ namespace JalneTro.Module.EventRegistration.Services
             {
                 Response = _ResponseRepository.AddResponse(Response);
                 var evnt = _EventRepository.GetEvent(Response.EventRegistrationId);
-                string notoficationSubject = Response.ResponseType ? $"Du bist erfolgreich für '{evnt.Name}' Registriert worden." : $"Du hast erfolgreich für '{evnt.Name}' abgesagt.";
+                string notificationSubject = Response.ResponseType ? $"Du bist erfolgreich für '{evnt.Name}' Registriert worden." : $"Du hast erfolgreich für '{evnt.Name}' abgesagt.";
                 string notificationBody = "Hier kann man die Infos des Events hineinpacken (HTML ist erlaubt)";
-                SendEventResponseNotification(notoficationSubject, notificationBody);
+                SendEventResponseNotification(notificationSubject, notificationBody);
                 _logger.Log(LogLevel.Information, this, LogFunction.Create, "EventRegistration Added {NewEvent}", Response);
                 
             }
@@ -83,9 +83,9 @@ namespace JalneTro.Module.EventRegistration.Services
             {
                 Response = updated;
                 var evnt = _EventRepository.GetEvent(Response.EventRegistrationId);
-                string notoficationSubject = Response.ResponseType ? $"Du bist erfolgreich für '{evnt.Name}' registriert." : $"Du hast erfolgreich für '{evnt.Name}' abgesagt.";
+                string notificationSubject = Response.ResponseType ? $"Du bist erfolgreich für '{evnt.Name}' registriert." : $"Du hast erfolgreich für '{evnt.Name}' abgesagt.";
                 string notificationBody = evnt.Description;
-                SendEventResponseNotification(notoficationSubject, notificationBody);
+                SendEventResponseNotification(notificationSubject, notificationBody);
                 _logger.Log(LogLevel.Information, this, LogFunction.Create, "EventRegistration Added {NewEvent}", Response);
 
             }
@@ -130,8 +130,8 @@ namespace JalneTro.Module.EventRegistration.Services
             var evnt = _EventRepository.GetEvent(EventId);
             if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.View) && evnt?.ModuleId == ModuleId)
             {
-                var respond = _ResponseRepository.GetResponse(EventId, _accessor.HttpContext.User.UserId());
-                return Task.FromResult((evnt, respond));
+                var response = _ResponseRepository.GetResponse(EventId, _accessor.HttpContext.User.UserId());
+                return Task.FromResult((evnt, response));
             }
             else
             {
