@@ -64,7 +64,7 @@ namespace JalneTro.Module.EventRegistration.Services
         {
             // The reply is read as a single event-and-response tuple, so the server's JSON must
             // match that tuple's shape.
-            return await GetJsonAsync<(Event evt, Response res)>(CreateAuthorizationPolicyUrl($"{Apiurl}/details/{EventId}/{ModuleId}", EntityNames.Module, ModuleId));
+            return await GetJsonAsync<(Event Event, Response Response)>(CreateAuthorizationPolicyUrl($"{Apiurl}/details/{EventId}/{ModuleId}", EntityNames.Module, ModuleId));
         }
 
         public async Task<List<Response>> GetEventResponses(int EventId, int ModuleId)

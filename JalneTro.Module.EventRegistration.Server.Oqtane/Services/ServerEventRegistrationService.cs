@@ -125,7 +125,7 @@ namespace JalneTro.Module.EventRegistration.Services
             }
         }
 
-        public Task<(Models.Event, Models.Response)> GetEventDetails(int EventId, int ModuleId)
+        public Task<(Models.Event Event, Models.Response? Response)> GetEventDetails(int EventId, int ModuleId)
         {
             var evnt = _EventRepository.GetEvent(EventId);
             if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.View) && evnt?.ModuleId == ModuleId)
