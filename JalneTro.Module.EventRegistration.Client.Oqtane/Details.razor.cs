@@ -225,13 +225,13 @@ namespace JalneTro.Module.EventRegistration
                 // throws and shows the load error.
                 _id = Int32.Parse(PageState.QueryString["id"]);
                 // One call returns both the event and this user's existing response, if any.
-                var (events, response) = await EventRegistrationService.GetEventDetails(_id, ModuleState.ModuleId);
-                if (events != null)
+                var (evnt, response) = await EventRegistrationService.GetEventDetails(_id, ModuleState.ModuleId);
+                if (evnt != null)
                 {
-                    _name = events.Name;
-                    _description = events.Description;
-                    _eventDate = events.EventDate; 
-                    _location = events.Location;
+                    _name = evnt.Name;
+                    _description = evnt.Description;
+                    _eventDate = evnt.EventDate; 
+                    _location = evnt.Location;
                 }
                 if (response != null) {
                     _response = response;
