@@ -200,9 +200,9 @@ namespace JalneTro.Module.EventRegistration
             {
                 builder.OpenComponent<AuditInfo>(91);
                 builder.AddComponentParameter(92, "CreatedBy", _createdby);
-                builder.AddComponentParameter(93, "CreatedOn", (DateTime?)_createdon);
+                builder.AddComponentParameter(93, "CreatedOn", _createdon);
                 builder.AddComponentParameter(94, "ModifiedBy", _modifiedby);
-                builder.AddComponentParameter(95, "ModifiedOn", (DateTime?)_modifiedon);
+                builder.AddComponentParameter(95, "ModifiedOn", _modifiedon);
                 builder.CloseComponent();
             }
             builder.CloseElement();
