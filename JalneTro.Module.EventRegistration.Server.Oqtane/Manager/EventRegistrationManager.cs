@@ -100,7 +100,7 @@ namespace JalneTro.Module.EventRegistration.Manager
         /// </summary>
         public Task<List<SearchContent>> GetSearchContentsAsync(PageModule pageModule, DateTime lastIndexedOn)
         {
-            var searchContentList = new List<Oqtane.Models.SearchContent>();
+            var searchContentList = new List<SearchContent>();
             foreach (var Event in _EventRepository.GetEvents(pageModule.ModuleId))
             {
                 if (Event.ModifiedOn >= lastIndexedOn)
