@@ -25,9 +25,9 @@ namespace JalneTro.Module.EventRegistration.Manager
         private readonly IResponseRepository _ResponseRepository;
         private readonly IDBContextDependencies _DBContextDependencies;
 
-        public EventRegistrationManager(IEventRepository EventRegistrationRepository, IResponseRepository ResponseRepository, IDBContextDependencies DBContextDependencies)
+        public EventRegistrationManager(IEventRepository EventRepository, IResponseRepository ResponseRepository, IDBContextDependencies DBContextDependencies)
         {
-            _EventRepository = EventRegistrationRepository;
+            _EventRepository = EventRepository;
             _ResponseRepository = ResponseRepository;
             _DBContextDependencies = DBContextDependencies;
         }
