@@ -10,9 +10,9 @@ namespace JalneTro.Module.ReportSystem.Services
         Task<List<Models.Reporting>> GetReportsAsync(int ModuleId);
 
         /// <summary>
-        /// Looks up by ReportableId, not by ReportingId as DeleteReportingAsync does.
+        /// Looks up one report by its ReportingId; the server answers null unless it belongs to ModuleId.
         /// </summary>
-        Task<Models.Reporting> GetReportAsync(int ReportableId, int ModuleId);
+        Task<Models.Reporting> GetReportAsync(int ReportingId, int ModuleId);
 
         /// <summary>
         /// Unlike its siblings, this name has no Async suffix, though it still returns a Task.

@@ -29,9 +29,9 @@ namespace JalneTro.Module.ReportSystem.Services
             return await GetJsonAsync<List<Reporting>>(CreateAuthorizationPolicyUrl($"{Apiurl}?moduleid={ModuleId}", EntityNames.Module, ModuleId), new List<Reporting>());
         }
 
-        public async Task<Reporting> GetReportAsync(int ReportableId, int ModuleId)
+        public async Task<Reporting> GetReportAsync(int ReportingId, int ModuleId)
         {
-            return await GetJsonAsync<Reporting>(CreateAuthorizationPolicyUrl($"{Apiurl}/get/{ReportableId}/{ModuleId}", EntityNames.Module, ModuleId));
+            return await GetJsonAsync<Reporting>(CreateAuthorizationPolicyUrl($"{Apiurl}/get/{ReportingId}/{ModuleId}", EntityNames.Module, ModuleId));
         }
 
         public async Task<Reporting> UpdateReport(Reporting reporting)

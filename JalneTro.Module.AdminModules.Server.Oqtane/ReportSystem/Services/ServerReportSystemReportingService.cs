@@ -71,16 +71,16 @@ namespace JalneTro.Module.ReportSystem.Services
             }
         }
 
-        public Task<Reporting> GetReportAsync(int ReportableId, int ModuleId)
+        public Task<Reporting> GetReportAsync(int ReportingId, int ModuleId)
         {
-            Reporting reporting = _reportSystemRepository.GetReporting(ReportableId);
+            Reporting reporting = _reportSystemRepository.GetReporting(ReportingId);
             if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, ModuleId, PermissionNames.View) && reporting?.ModuleId == ModuleId)
             {
                 return Task.FromResult(reporting);
             }
             else
             {
-                _logger.Log(LogLevel.Error, this, LogFunction.Security, "Unauthorized Reporting Get Attempt {ModuleId} {ReportableId}", ModuleId, ReportableId);
+                _logger.Log(LogLevel.Error, this, LogFunction.Security, "Unauthorized Reporting Get Attempt {ModuleId} {ReportingId}", ModuleId, ReportingId);
                 return Task.FromResult<Reporting>(null);
             }
         }
