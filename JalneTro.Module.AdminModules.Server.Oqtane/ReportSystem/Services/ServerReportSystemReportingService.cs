@@ -46,7 +46,7 @@ namespace JalneTro.Module.ReportSystem.Services
         }
         public Task<Reporting> CreateReportAsync(Reporting Reporting)
         {
-            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, "ModuleDefinition", _moduleDefinitionId, "Utilize"))
+            if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.ModuleDefinition, _moduleDefinitionId, PermissionNames.Utilize))
             {
                 _logger.Log(LogLevel.Information, this, LogFunction.Update, "Reporting created {Reporting}", Reporting);
                 return Task.FromResult(_reportSystemRepository.AddReporting(Reporting));
