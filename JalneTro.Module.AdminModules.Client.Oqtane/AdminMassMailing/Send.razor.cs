@@ -67,16 +67,16 @@ namespace JalneTro.Module.AdminMassMailing
         {
             try
             {
-                var ef = new EmailFields
+                var emailFields = new EmailFields
                 {
                     Role = selectedRole,
                     AdminModulesId = _id,
                     ModuleId = ModuleState.ModuleId
                 };
-                ef = await AdminModulesService.PostUsercountInRole(ef);
+                emailFields = await AdminModulesService.PostUsercountInRole(emailFields);
                 // Once a count has arrived, the count row and the send dialog are rendered. Later role
                 // changes refresh the value but never hide them again.
-                userCount = ef.UserCount;
+                userCount = emailFields.UserCount;
                 StateHasChanged();
             }
             catch (Exception ex)
@@ -235,15 +235,15 @@ namespace JalneTro.Module.AdminMassMailing
                 // is marked required, but the placeholder still has the value -1.
                 if (await interop.FormValid(form))
                 {
-                    var adminModule = new EmailFields();
+                    var emailFields = new EmailFields();
 
-                    adminModule.ModuleId = ModuleState.ModuleId;
-                    adminModule.AdminModulesId = _id;
-                    adminModule.Role = selectedRole;
+                    emailFields.ModuleId = ModuleState.ModuleId;
+                    emailFields.AdminModulesId = _id;
+                    emailFields.Role = selectedRole;
 
                     // The returned EmailFields is not used. After a successful send the page
                     // navigates back to the module's default view.
-                    adminModule = await AdminModulesService.SendMassNotification(adminModule);
+                    emailFields = await AdminModulesService.SendMassNotification(emailFields);
 
                     NavigationManager.NavigateTo(NavigateUrl(), false, false);
                 }
