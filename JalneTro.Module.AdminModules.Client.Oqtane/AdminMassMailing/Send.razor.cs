@@ -185,7 +185,7 @@ namespace JalneTro.Module.AdminMassMailing
                 __builder.AddComponentParameter(46, "Header", userCount.HasValue ? userCount.ToString() + " Nachrichten versenden" : "-");
                 __builder.AddComponentParameter(47, "Message", "Are You Sure You Wish To Send this Mass Notification?");
                 __builder.AddComponentParameter(48, "Action", "SendConfirm");
-                __builder.AddComponentParameter(49, "Security", (SecurityAccessLevel?)SecurityAccessLevel.Edit);
+                __builder.AddComponentParameter(49, "Security", SecurityAccessLevel.Edit);
                 __builder.AddComponentParameter(50, "Class", "btn btn-success");
                 // Wrapped as an async Action, so exceptions outside Save's own try block are not
                 // observed by the dialog.
