@@ -55,8 +55,7 @@ namespace JalneTro.Module.AdminModules.Services
         public async Task<List<Role>> GetRoles(int ModuleId)
         {
             var url = CreateAuthorizationPolicyUrl($"{Apiurl}/roles?moduleid={ModuleId}", EntityNames.Module, ModuleId);
-            var mailTargets = await GetJsonAsync<List<Role>>(url);
-            return mailTargets;
+            return await GetJsonAsync<List<Role>>(url);
         }
 
         public async Task<EmailFields> PostUsercountInRole(EmailFields EmailFields)

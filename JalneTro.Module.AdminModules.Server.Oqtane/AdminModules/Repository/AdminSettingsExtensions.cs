@@ -25,8 +25,7 @@ namespace JalneTro.Module.AdminModules.Repository
             if (File.Exists(path))
             {
                 string jsonString = File.ReadAllText(path);
-                AdminSetting adminSettings = JsonSerializer.Deserialize<AdminSetting>(jsonString);
-                return adminSettings;
+                return JsonSerializer.Deserialize<AdminSetting>(jsonString);
             }
             else
             {

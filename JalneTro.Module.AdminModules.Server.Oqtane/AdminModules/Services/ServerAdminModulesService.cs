@@ -136,11 +136,10 @@ namespace JalneTro.Module.AdminModules.Services
         {
             if (_userPermissions.IsAuthorized(_accessor.HttpContext.User, _alias.SiteId, EntityNames.Module, EmailFields.ModuleId, PermissionNames.View))
             {
-                EmailFields userFields = new EmailFields
+                return Task.FromResult(new EmailFields
                 {
                     UserCount = _userRoleRepository.GetUserRoles(EmailFields.Role.Name, _alias.SiteId).Select(ur => ur.UserId).Distinct().Count()
-                };
-                return Task.FromResult(userFields);
+                });
             }
             else
             {

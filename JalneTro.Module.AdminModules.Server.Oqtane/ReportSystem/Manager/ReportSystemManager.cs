@@ -69,8 +69,7 @@ namespace JalneTro.Module.ReportSystem.Manager
 
         public Task<List<SearchContent>> GetSearchContentsAsync(PageModule pageModule, System.DateTime lastIndexedOn)
         {
-            var searchContentList = new List<SearchContent>();
-            return Task.FromResult(searchContentList);
+            return Task.FromResult(new List<SearchContent>());
         }
     }
 }
