@@ -164,7 +164,6 @@ namespace JalneTro.Module.AdminModules.Controllers
             {
                 _logger.Log(LogLevel.Error, this, LogFunction.Security, "Unauthorized AdminModules Put Attempt {AdminModules}", EmailFields);
                 HttpContext.Response.StatusCode = (int)HttpStatusCode.Forbidden;
-                EmailFields = null;
                 return null;
             }
         }
@@ -185,7 +184,6 @@ namespace JalneTro.Module.AdminModules.Controllers
             {
                 _logger.Log(LogLevel.Error, this, LogFunction.Security, "Unauthorized AdminModules Put Attempt {AdminModules}", EmailFields);
                 HttpContext.Response.StatusCode = (int)HttpStatusCode.Forbidden;
-                EmailFields = null;
                 return null;
             }
         }

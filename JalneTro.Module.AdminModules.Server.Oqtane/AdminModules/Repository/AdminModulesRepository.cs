@@ -20,7 +20,7 @@ namespace JalneTro.Module.AdminModules.Repository
         public IEnumerable<AdminModules.Models.AdminModules> GetAdminModuless(int ModuleId)
         {
             using var db = _factory.CreateDbContext();
-            return db.AdminModules.Where(item => item.ModuleId == ModuleId).ToList(); ;
+            return db.AdminModules.Where(item => item.ModuleId == ModuleId).ToList();
         }
 
         public AdminModules.Models.AdminModules GetAdminModules(int AdminModulesId)
