@@ -197,7 +197,7 @@ namespace JalneTro.Module.AdminMassMailing
             __builder.OpenComponent<NavLink>(53);
             __builder.AddAttribute(54, "class", "btn btn-secondary");
             __builder.AddAttribute(55, "href", NavigateUrl());
-            __builder.AddAttribute(56, "ChildContent", (RenderFragment)(b => b.AddContent(57, (string)Localizer["Cancel"])));
+            __builder.AddAttribute(56, "ChildContent", (RenderFragment)(b => b.AddContent(57, Localizer["Cancel"])));
             __builder.CloseComponent();
 
             __builder.CloseElement();
