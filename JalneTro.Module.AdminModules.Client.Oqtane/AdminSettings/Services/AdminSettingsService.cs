@@ -25,7 +25,7 @@ namespace JalneTro.Module.AdminSettings.Services
         {
             // The policy check uses the ModuleId carried inside the posted settings, so it must be
             // set before saving.
-            return await PostJsonAsync<AdminSetting>(CreateAuthorizationPolicyUrl($"{Apiurl}", EntityNames.Module, AdminSettings.ModuleId), AdminSettings);
+            return await PostJsonAsync<AdminSetting>(CreateAuthorizationPolicyUrl(Apiurl, EntityNames.Module, AdminSettings.ModuleId), AdminSettings);
         }
     }
 }
