@@ -35,7 +35,6 @@ namespace JalneTro.Module.AdminModules.Startup
             services.AddTransient<IAdminSettingsRepository, AdminSettingsRepository>();
             services.AddDbContextFactory<AdminModulesContext>(opt => {}, ServiceLifetime.Transient);
             services.AddDbContextFactory<ReportingContext>(opt => {}, ServiceLifetime.Transient);
-            services.AddDbContextFactory<AdminModulesContext>(opt => { }, ServiceLifetime.Transient);
             services.Configure<DataProtectionTokenProviderOptions>(options => options.TokenLifespan = TimeSpan.FromDays(2));
 
             try
