@@ -161,7 +161,7 @@ namespace JalneTro.Module.AdminMassMailing
                 __builder.OpenComponent<Label>(32);
                 __builder.AddComponentParameter(33, "Class", "col-sm-3");
                 __builder.AddComponentParameter(34, "For", "userCount");
-                __builder.AddComponentParameter(35, "HelpText", "Anzahl an Benutzern in der gew\uFFFDhlten Rolle");
+                __builder.AddComponentParameter(35, "HelpText", "Anzahl an Benutzern in der gewählten Rolle");
                 __builder.AddComponentParameter(36, "ResourceKey", "Users");
                 __builder.AddAttribute(37, "ChildContent", (RenderFragment)(b => b.AddContent(38, "Users in Role: ")));
                 __builder.CloseComponent();
