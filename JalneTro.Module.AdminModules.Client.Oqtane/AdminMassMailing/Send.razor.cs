@@ -106,39 +106,39 @@ namespace JalneTro.Module.AdminMassMailing
         /// Blazor diffs by them, so new nodes need new numbers rather than renumbering existing
         /// ones.
         /// </summary>
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.OpenElement(0, "form");
-            __builder.AddAttribute(1, "class", validated ? " was-validated" : "needs-validation");
-            __builder.AddAttribute(2, "novalidate");
+            builder.OpenElement(0, "form");
+            builder.AddAttribute(1, "class", validated ? " was-validated" : "needs-validation");
+            builder.AddAttribute(2, "novalidate");
             // The captured form reference is what Save passes to the browser-side validity check.
-            __builder.AddElementReferenceCapture(3, value => form = value);
+            builder.AddElementReferenceCapture(3, value => form = value);
 
-            __builder.OpenElement(4, "div");
-            __builder.AddAttribute(5, "class", "container");
+            builder.OpenElement(4, "div");
+            builder.AddAttribute(5, "class", "container");
 
-            __builder.OpenElement(6, "div");
-            __builder.AddAttribute(7, "class", "row mb-1 align-items-center");
-            __builder.OpenComponent<Label>(8);
-            __builder.AddComponentParameter(9, "Class", "col-sm-3");
-            __builder.AddComponentParameter(10, "For", "role");
-            __builder.AddComponentParameter(11, "HelpText", "Select a role");
-            __builder.AddComponentParameter(12, "ResourceKey", "Role");
-            __builder.AddAttribute(13, "ChildContent", (RenderFragment)(b => b.AddContent(14, "Role: ")));
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(15, "\n            ");
-            __builder.OpenElement(16, "div");
-            __builder.AddAttribute(17, "class", "col-sm-9");
-            __builder.OpenComponent<Microsoft.AspNetCore.Components.Forms.InputSelect<int>>(18);
-            __builder.AddAttribute(19, "id", "content");
-            __builder.AddAttribute(20, "class", "form-control");
-            __builder.AddAttribute(21, "required", true);
-            __builder.AddComponentParameter(22, "Value", selectedRoleId);
+            builder.OpenElement(6, "div");
+            builder.AddAttribute(7, "class", "row mb-1 align-items-center");
+            builder.OpenComponent<Label>(8);
+            builder.AddComponentParameter(9, "Class", "col-sm-3");
+            builder.AddComponentParameter(10, "For", "role");
+            builder.AddComponentParameter(11, "HelpText", "Select a role");
+            builder.AddComponentParameter(12, "ResourceKey", "Role");
+            builder.AddAttribute(13, "ChildContent", (RenderFragment)(b => b.AddContent(14, "Role: ")));
+            builder.CloseComponent();
+            builder.AddMarkupContent(15, "\n            ");
+            builder.OpenElement(16, "div");
+            builder.AddAttribute(17, "class", "col-sm-9");
+            builder.OpenComponent<Microsoft.AspNetCore.Components.Forms.InputSelect<int>>(18);
+            builder.AddAttribute(19, "id", "content");
+            builder.AddAttribute(20, "class", "form-control");
+            builder.AddAttribute(21, "required", true);
+            builder.AddComponentParameter(22, "Value", selectedRoleId);
             // Routing through the property setter is what triggers the role lookup and the count
             // refetch.
-            __builder.AddComponentParameter(23, "ValueChanged", EventCallback.Factory.Create<int>(this, value => { selectedRoleId = value; }));
-            __builder.AddComponentParameter(24, "ValueExpression", (Expression<Func<int>>)(() => selectedRoleId));
-            __builder.AddAttribute(25, "ChildContent", (RenderFragment)(b =>
+            builder.AddComponentParameter(23, "ValueChanged", EventCallback.Factory.Create<int>(this, value => { selectedRoleId = value; }));
+            builder.AddComponentParameter(24, "ValueExpression", (Expression<Func<int>>)(() => selectedRoleId));
+            builder.AddAttribute(25, "ChildContent", (RenderFragment)(b =>
             {
                 // Value -1 keeps the placeholder tied to the initial _selectedRoleId.
                 b.AddMarkupContent(26, "<option disabled=\"disabled\" selected value=\"-1\">Select Role</option>");
@@ -150,57 +150,57 @@ namespace JalneTro.Module.AdminMassMailing
                     b.CloseElement();
                 }
             }));
-            __builder.CloseComponent();
-            __builder.CloseElement();
-            __builder.CloseElement();
+            builder.CloseComponent();
+            builder.CloseElement();
+            builder.CloseElement();
 
             if (userCount.HasValue)
             {
-                __builder.OpenElement(30, "div");
-                __builder.AddAttribute(31, "class", "row mb-1 align-items-center");
-                __builder.OpenComponent<Label>(32);
-                __builder.AddComponentParameter(33, "Class", "col-sm-3");
-                __builder.AddComponentParameter(34, "For", "userCount");
-                __builder.AddComponentParameter(35, "HelpText", "Anzahl an Benutzern in der gewählten Rolle");
-                __builder.AddComponentParameter(36, "ResourceKey", "Users");
-                __builder.AddAttribute(37, "ChildContent", (RenderFragment)(b => b.AddContent(38, "Users in Role: ")));
-                __builder.CloseComponent();
-                __builder.AddMarkupContent(39, "\n                ");
-                __builder.OpenElement(40, "div");
-                __builder.AddAttribute(41, "class", "col-sm-9");
-                __builder.AddAttribute(42, "id", "userCount");
-                __builder.AddContent(43, userCount);
-                __builder.CloseElement();
-                __builder.CloseElement();
+                builder.OpenElement(30, "div");
+                builder.AddAttribute(31, "class", "row mb-1 align-items-center");
+                builder.OpenComponent<Label>(32);
+                builder.AddComponentParameter(33, "Class", "col-sm-3");
+                builder.AddComponentParameter(34, "For", "userCount");
+                builder.AddComponentParameter(35, "HelpText", "Anzahl an Benutzern in der gewählten Rolle");
+                builder.AddComponentParameter(36, "ResourceKey", "Users");
+                builder.AddAttribute(37, "ChildContent", (RenderFragment)(b => b.AddContent(38, "Users in Role: ")));
+                builder.CloseComponent();
+                builder.AddMarkupContent(39, "\n                ");
+                builder.OpenElement(40, "div");
+                builder.AddAttribute(41, "class", "col-sm-9");
+                builder.AddAttribute(42, "id", "userCount");
+                builder.AddContent(43, userCount);
+                builder.CloseElement();
+                builder.CloseElement();
             }
 
-            __builder.CloseElement();
-            __builder.AddMarkupContent(44, "\n    <p></p>");
+            builder.CloseElement();
+            builder.AddMarkupContent(44, "\n    <p></p>");
 
             // The send button appears only after a count has been fetched, so the header can show
             // the number of messages about to go out.
             if (userCount.HasValue)
             {
-                __builder.OpenComponent<ActionDialog>(45);
-                __builder.AddComponentParameter(46, "Header", userCount.HasValue ? userCount.ToString() + " Nachrichten versenden" : "-");
-                __builder.AddComponentParameter(47, "Message", "Are You Sure You Wish To Send this Mass Notification?");
-                __builder.AddComponentParameter(48, "Action", "SendConfirm");
-                __builder.AddComponentParameter(49, "Security", SecurityAccessLevel.Edit);
-                __builder.AddComponentParameter(50, "Class", "btn btn-success");
+                builder.OpenComponent<ActionDialog>(45);
+                builder.AddComponentParameter(46, "Header", userCount.HasValue ? userCount.ToString() + " Nachrichten versenden" : "-");
+                builder.AddComponentParameter(47, "Message", "Are You Sure You Wish To Send this Mass Notification?");
+                builder.AddComponentParameter(48, "Action", "SendConfirm");
+                builder.AddComponentParameter(49, "Security", SecurityAccessLevel.Edit);
+                builder.AddComponentParameter(50, "Class", "btn btn-success");
                 // Wrapped as an async Action, so exceptions outside Save's own try block are not
                 // observed by the dialog.
-                __builder.AddComponentParameter(51, "OnClick", new Action(async () => await Save()));
-                __builder.AddComponentParameter(52, "ResourceKey", "SendConfirm");
-                __builder.CloseComponent();
+                builder.AddComponentParameter(51, "OnClick", new Action(async () => await Save()));
+                builder.AddComponentParameter(52, "ResourceKey", "SendConfirm");
+                builder.CloseComponent();
             }
 
-            __builder.OpenComponent<NavLink>(53);
-            __builder.AddAttribute(54, "class", "btn btn-secondary");
-            __builder.AddAttribute(55, "href", NavigateUrl());
-            __builder.AddAttribute(56, "ChildContent", (RenderFragment)(b => b.AddContent(57, Localizer["Cancel"])));
-            __builder.CloseComponent();
+            builder.OpenComponent<NavLink>(53);
+            builder.AddAttribute(54, "class", "btn btn-secondary");
+            builder.AddAttribute(55, "href", NavigateUrl());
+            builder.AddAttribute(56, "ChildContent", (RenderFragment)(b => b.AddContent(57, Localizer["Cancel"])));
+            builder.CloseComponent();
 
-            __builder.CloseElement();
+            builder.CloseElement();
         }
 
         protected override async Task OnInitializedAsync()

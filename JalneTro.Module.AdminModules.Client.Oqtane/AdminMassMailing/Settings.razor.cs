@@ -32,35 +32,35 @@ namespace JalneTro.Module.AdminMassMailing
 
         private string _value;
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.OpenElement(0, "div");
-            __builder.AddAttribute(1, "class", "container");
-            __builder.OpenElement(2, "div");
-            __builder.AddAttribute(3, "class", "row mb-1 align-items-center");
-            __builder.OpenComponent<Label>(4);
-            __builder.AddComponentParameter(5, "Class", "col-sm-3");
-            __builder.AddComponentParameter(6, "For", "value");
-            __builder.AddComponentParameter(7, "HelpText", "Enter a value");
-            __builder.AddComponentParameter(8, "ResourceKey", "SettingName");
-            __builder.AddComponentParameter(9, "ResourceType", resourceType);
-            __builder.AddAttribute(10, "ChildContent", (RenderFragment)(b => b.AddContent(11, "Name: ")));
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(12, "\n            ");
-            __builder.OpenElement(13, "div");
-            __builder.AddAttribute(14, "class", "col-sm-9");
-            __builder.OpenElement(15, "input");
-            __builder.AddAttribute(16, "id", "value");
-            __builder.AddAttribute(17, "type", "text");
-            __builder.AddAttribute(18, "class", "form-control");
-            __builder.AddAttribute(19, "value", BindConverter.FormatValue(_value));
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", "container");
+            builder.OpenElement(2, "div");
+            builder.AddAttribute(3, "class", "row mb-1 align-items-center");
+            builder.OpenComponent<Label>(4);
+            builder.AddComponentParameter(5, "Class", "col-sm-3");
+            builder.AddComponentParameter(6, "For", "value");
+            builder.AddComponentParameter(7, "HelpText", "Enter a value");
+            builder.AddComponentParameter(8, "ResourceKey", "SettingName");
+            builder.AddComponentParameter(9, "ResourceType", resourceType);
+            builder.AddAttribute(10, "ChildContent", (RenderFragment)(b => b.AddContent(11, "Name: ")));
+            builder.CloseComponent();
+            builder.AddMarkupContent(12, "\n            ");
+            builder.OpenElement(13, "div");
+            builder.AddAttribute(14, "class", "col-sm-9");
+            builder.OpenElement(15, "input");
+            builder.AddAttribute(16, "id", "value");
+            builder.AddAttribute(17, "type", "text");
+            builder.AddAttribute(18, "class", "form-control");
+            builder.AddAttribute(19, "value", BindConverter.FormatValue(_value));
             // Binds on change rather than on input, so _value updates when the field loses focus.
-            __builder.AddAttribute(20, "onchange", EventCallback.Factory.CreateBinder(this, new Action<string>(value => _value = value), _value));
-            __builder.SetUpdatesAttributeName("value");
-            __builder.CloseElement();
-            __builder.CloseElement();
-            __builder.CloseElement();
-            __builder.CloseElement();
+            builder.AddAttribute(20, "onchange", EventCallback.Factory.CreateBinder(this, new Action<string>(value => _value = value), _value));
+            builder.SetUpdatesAttributeName("value");
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.CloseElement();
         }
 
         protected override async Task OnInitializedAsync()
