@@ -14,7 +14,7 @@ using System.Security.Claims;
 
 namespace JalneTro.Module.PremiumArea.Services
 {
-    public static class ClaimsPrincipalExtensions
+    public static class HttpContextExtensions
     {
         public static int GetUserId(this HttpContext context)
         {
