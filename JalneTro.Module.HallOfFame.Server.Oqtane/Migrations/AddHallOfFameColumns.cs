@@ -2,7 +2,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 using Oqtane.Migrations;
 using Oqtane.Databases.Interfaces;
 using JalneTro.Module.HallOfFame.Repository;
-using JalneTro.Module.HallOfFame.Migrations.EntityBuilders;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 
 namespace JalneTro.Module.HallOfFame.Migrations
